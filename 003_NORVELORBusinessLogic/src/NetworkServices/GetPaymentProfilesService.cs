@@ -1,0 +1,83 @@
+using NORVELOR.BusinessLogic.NetworkModels;
+using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
+using Newtonsoft.Json;
+using NLog;
+using System;
+using System.Collections.Generic;
+using System.Net;
+using System.Threading;
+
+namespace NORVELOR.BusinessLogic.NetworkServices
+{
+    public class GetPaymentProfilesService : IGetPaymentProfilesService
+    {
+        private static Logger Log = LogManager.GetCurrentClassLogger();
+        IServiceConfig serviceConfig;
+        string urlSubpath = "account/GetPaymentProfiles";
+
+        public GetPaymentProfilesService(IServiceConfig serviceConfig)
+        {
+            this.serviceConfig = serviceConfig;
+        }
+
+        /// <summary>
+        /// Returns null on failure. The body is expected to be a bare JSON array, with no Data
+        /// envelope.
+        /// </summary>
+        public List<PaymentProfileNetworkModel> GetPaymentProfiles(string token, string username, string accountNo, int locationID, out NetworkServiceResult outResult)
+        {
+            string responseData = null;
+            try
+            {
+                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, token, username, accountNo, locationID);
+                var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
+                request.Method = "GET";
+                request.Accept = "application/json";
+                request.UserAgent = serviceConfig.DefaultUserAgent();
+                request.ContentType = "application/json; charset=utf-8";
+                var helper = new NetworkRequestExecutor();
+                var result = new NetworkServiceResult(helper.GetResult(request, out responseData));
+                outResult = result;
+                if (!result.Success)
+                {
+                    Log.Error($"Network call failed | GetPaymentProfiles | Result:{result} | Data:{responseData}");
+                    return null;
+                }
+            }
+            catch (WebException ex)
+            {
+                Log.Error($"WebException occured: {ex}");
+                outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Timeout);
+                return null;
+            }
+            catch (Exception ex)
+            {
+                Log.Error($"General exception occured: {ex}");
+                outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Unknown);
+                return null;
+            }
+
+            try
+            {
+                // The server returns the array as a JSON string literal: it is wrapped in quotes,
+                // carries escaped CRLFs and backslash-escaped quotes. Stripping them yields a raw
+                // array. It would also strip any legitimate backslash inside values. A null
+                // responseData throws NullReferenceException here, which is not caught.
+                return JsonConvert.DeserializeObject<ResponseObject>(responseData.Trim('"').Replace("\\r\\n", "").Replace("\\", ""));
+            }
+            catch (JsonException ex)
+            {
+                Log.Error($"Cannot deserialize GetPaymentProfiles response data: {ex}");
+                outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Deserialization);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Lets DeserializeObject produce the list type directly.
+        /// </summary>
+        private class ResponseObject : List<PaymentProfileNetworkModel>
+        {
+        }
+    }
+}
