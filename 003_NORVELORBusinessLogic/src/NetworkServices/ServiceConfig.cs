@@ -16,7 +16,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public string ServiceHost()
         {
-            return ("https://utility-portal.example");
+            return ServerSetting.Rebase("https://utility-portal.example");
         }
 
         public Uri ServiceUrl(string urlSubpath)

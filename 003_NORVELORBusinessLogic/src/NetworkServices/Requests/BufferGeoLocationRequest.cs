@@ -78,7 +78,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             }
         }
 
-        private string urlPath = "https://arcgis.utility-district.example/arcgis/rest/services/Utilities/Geometry/GeometryServer/buffer";
+        private string urlPath = SettingsAccess.ServerSetting.Rebase("https://arcgis.utility-district.example/arcgis/rest/services/Utilities/Geometry/GeometryServer/buffer");
 
         public class Parameters
         {

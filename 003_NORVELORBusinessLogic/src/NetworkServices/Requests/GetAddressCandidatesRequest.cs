@@ -82,7 +82,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             }
         }
 
-        private string urlPath = "https://geocode.arcgis.com/arcgis/rest/services/World/GeocodeServer/findAddressCandidates";
+        private string urlPath = SettingsAccess.ServerSetting.Rebase("https://geocode.arcgis.com/arcgis/rest/services/World/GeocodeServer/findAddressCandidates");
 
         public class Parameters
         {

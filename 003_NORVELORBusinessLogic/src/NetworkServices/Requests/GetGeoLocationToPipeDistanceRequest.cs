@@ -109,7 +109,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             }
         }
 
-        private string urlPath = "https://arcgis.utility-district.example/arcgis/rest/services/Utilities/Geometry/GeometryServer/distance";
+        private string urlPath = SettingsAccess.ServerSetting.Rebase("https://arcgis.utility-district.example/arcgis/rest/services/Utilities/Geometry/GeometryServer/distance");
 
         public class Parameters
         {

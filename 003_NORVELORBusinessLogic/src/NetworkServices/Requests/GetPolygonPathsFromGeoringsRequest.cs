@@ -104,7 +104,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             }
         }
 
-        private string urlPath = "https://arcgis.utility-district.example/arcgis/rest/services/District_Map/MapServer/10/query";
+        private string urlPath = SettingsAccess.ServerSetting.Rebase("https://arcgis.utility-district.example/arcgis/rest/services/District_Map/MapServer/10/query");
 
         public class Parameters
         {

@@ -86,7 +86,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             }
         }
 
-        private string urlPath = "https://geocode.arcgis.com/arcgis/rest/services/World/GeocodeServer/reverseGeocode";
+        private string urlPath = SettingsAccess.ServerSetting.Rebase("https://geocode.arcgis.com/arcgis/rest/services/World/GeocodeServer/reverseGeocode");
 
         public class Parameters
         {
