@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.Helpers;
-using NORVELOR.Settings;
 using NORVELOR.ViewModels;
 using NLog;
 

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace NORVELOR.Pages
 {
-    [XamlFilePath("Pages/LocationSelectorPage.xaml")]
     public partial class LocationSelectorPage : ContentPage
     {
         public LocationSelectorPageViewModel ViewModel { get; set; } = new LocationSelectorPageViewModel(AppDIContainer.Instance.Container);

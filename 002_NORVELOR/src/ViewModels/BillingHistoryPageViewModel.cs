@@ -10,10 +10,10 @@ using System.Net.Mail;
 using NLog;
 
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 
 using Xamarin.Forms;
 
-using NORVELOR.Models;
 using NORVELOR.Pages;
 using NORVELOR.Helpers;
 using NORVELOR.Controls.Table.ViewModels;
@@ -278,13 +278,13 @@ namespace NORVELOR.ViewModels
                 if (loadingResult.Success)
                 {
                     var payMyBillPage = new BillPaymentPage(AlertPresenter, PagePresenter, accountInfo);
-                    // After a successful payment the modal page closes without animation, matching
-                    // how it was opened.
+                    // After a successful payment the page shown in place (not full screen) closes,
+                    // matching how it was opened.
                     payMyBillPage.ViewModel.PaymentSuccessEvent += (s2, e2) =>
                     {
-                        PagePresenter.DismissModalPage(animated: false);
+                        PagePresenter.DismissModalPage(isFullscreen: false);
                     };
-                    PagePresenter.PresentModalPage(payMyBillPage, animated: false);
+                    PagePresenter.PresentModalPage(payMyBillPage, isFullscreen: false);
                 }
                 else
                 {

@@ -245,7 +245,7 @@ namespace NORVELOR.ViewModels
 
             // May prompt the user for permission; a denied permission is treated the same as a
             // failed location lookup.
-            var permissionResult = await locationService.GetLocationPermission(this, canAskForPermission: true);
+            var permissionResult = await locationService.GetLocationPermission(this, displayErrorOnDeniedPermission: true);
             if (permissionResult.IsSuccess)
             {
                 // Coordinates.Empty is kept when no location is obtained, and IsNotEmpty is the
@@ -388,13 +388,13 @@ namespace NORVELOR.ViewModels
                 result = CheckGasResultPageViewModel.ResultType.Failure;
                 switch (checkGasAvailabilityService.DistanceTypeFromDistance(distanceResult.Value))
                 {
-                    case CheckGasAvailabilityService.DistanceType.Success:
+                    case CheckGasAvailabilityService.DistanceType.Guaranteed:
                         result = CheckGasResultPageViewModel.ResultType.Success;
                         break;
                     case CheckGasAvailabilityService.DistanceType.Possible:
                         result = CheckGasResultPageViewModel.ResultType.Possible;
                         break;
-                    case CheckGasAvailabilityService.DistanceType.Failure:
+                    case CheckGasAvailabilityService.DistanceType.TooFar:
                         result = CheckGasResultPageViewModel.ResultType.Failure;
                         break;
                 }
@@ -450,8 +450,8 @@ namespace NORVELOR.ViewModels
                 CandidateSelectionGeometryY = geoPositionY,
                 Distance = distance,
                 AddressType = addressType.OptionValue == DoubleOptionCellViewModel.ValueType.option1 ? 
-                                                         GenerateServiceOrderRequest.AddressType.Residential :
-                                                         GenerateServiceOrderRequest.AddressType.Commercial
+                                                         GenerateServiceOrderRequest.AddressType.residential :
+                                                         GenerateServiceOrderRequest.AddressType.commercial
             };
             var resultNSR = await checkGasAvailabilityService.GenerateServiceOrderRequest(parameters);
             if (resultNSR.IsSuccess)

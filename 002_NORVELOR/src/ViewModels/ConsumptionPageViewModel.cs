@@ -6,7 +6,7 @@ using DryIoc;
 using NORVELOR.BusinessLogic.Helpers;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
-using NORVELOR.BusinessLogic.NetworkServices.GetConsumptionDataService;
+using static NORVELOR.BusinessLogic.NetworkServices.GetConsumptionDataService;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
 using NORVELOR.BusinessLogic.Services;
 using NORVELOR.Controls.ExpandableList.ViewModels;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Input;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
 using NORVELOR.BusinessLogic.Services;
 using NORVELOR.Controls.Table.ViewModels;

@@ -4,6 +4,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using NORVELOR.BusinessLogic.Helpers;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;

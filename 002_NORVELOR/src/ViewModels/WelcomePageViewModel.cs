@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using DryIoc;
+using IContainer = DryIoc.IContainer;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;

@@ -1,0 +1,39 @@
+using NORVELOR.ViewModels;
+
+namespace NORVELOR.Controls.Table.ViewModels
+{
+    /// <summary>
+    /// One consumption reading (ConsumptionViewCell): the date, the amount and a bar whose length
+    /// is ConsumptionLineWidth, the reading as a fraction (0 to 1) of the scale maximum.
+    /// </summary>
+    public class ConsumptionViewCellViewModel : BaseViewModel
+    {
+        private string headerText1;
+        private string headerText2;
+        private double consumptionLineWidth;
+
+        /// <summary>
+        /// The date of the reading, e.g. "03/2024 -".
+        /// </summary>
+        public string HeaderText1
+        {
+            get => headerText1;
+            set => SetProperty(ref headerText1, value);
+        }
+
+        /// <summary>
+        /// The amount, e.g. "45 therm(s)".
+        /// </summary>
+        public string HeaderText2
+        {
+            get => headerText2;
+            set => SetProperty(ref headerText2, value);
+        }
+
+        public double ConsumptionLineWidth
+        {
+            get => consumptionLineWidth;
+            set => SetProperty(ref consumptionLineWidth, value);
+        }
+    }
+}
