@@ -85,7 +85,7 @@ namespace Plugin.Settings
 
         private static string PathOf(string fileName)
         {
-            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NORVELOR");
+            var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), "NORVELOR");
             return Path.Combine(folder, (fileName ?? "Settings") + ".json");
         }
 
