@@ -1,13 +1,14 @@
 // Stand-in of the phone's screen, as text. After each command, once the app is idle, it prints the visible page (the
 // top modal page, else the menu when open, else the detail page) with each visible element in order: labels as
 // text, numbered [n] buttons, entries, editors, switches, checkboxes, pickers, tappable list rows (group headers
-// start with #), web view sources (the URL, or the HTML of the page's body) and a running activity indicator, then
-// the alert or action sheet on screen.
+// start with #), web view sources (the URL, or the HTML of the page's body), progress bars and a running activity
+// indicator, then the alert or action sheet on screen.
 // Commands, one a line (scriptable): tap N, type N text, pick N item, menu, back, answer TEXT, show, quit.
 // The tests call the same operations as methods.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -454,6 +455,9 @@ namespace FormsPlatform
                         var body = Regex.Match(html.Html ?? "", "<body[^>]*>(.*)</body>", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                         lines.Add("web html: " + Regex.Replace(body.Success ? body.Groups[1].Value : html.Html ?? "", @"\s+", " ").Trim());
                     }
+                    break;
+                case ProgressBar bar:
+                    lines.Add("bar " + bar.Progress.ToString("0.00", CultureInfo.InvariantCulture));
                     break;
                 case ActivityIndicator indicator:
                     if (indicator.IsRunning)
