@@ -323,11 +323,17 @@ namespace NORVELOR.ViewModels
                 geoPositionX = candidate.GeoPositionX,
                 geoPositionY = candidate.GeoPositionY
             });
-            // Only the first candidate is used; the ordering comes from the service, and score is
-            // carried along but not checked here.
-            var candidateToShow = candidates.First();
-
-            UseSelectedLocation(candidateToShow.geoPositionX, candidateToShow.geoPositionY);
+            // The user picks one of the candidates (in the service's order, score shown but not
+            // checked here); Cancel closes the list without a check.
+            var selectorPage = new LocationSelectorPage();
+            selectorPage.ViewModel.SetAddresses(candidates.ToList());
+            selectorPage.ViewModel.SelectClickedEvent += async (sender, e) =>
+            {
+                await PagePresenter.DismissModalPage(true);
+                UseSelectedLocation(e.Address.geoPositionX, e.Address.geoPositionY);
+            };
+            selectorPage.ViewModel.CancelClickedEvent += (sender, e) => PagePresenter.DismissModalPage(true);
+            await PagePresenter.PresentModalPage(selectorPage, true);
         }
 
         /// <summary>
