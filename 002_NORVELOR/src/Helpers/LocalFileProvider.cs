@@ -19,7 +19,7 @@ namespace NORVELOR.Helpers
         {
             try
             {
-                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "NORVELOR");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "NORVELOR");
                 Directory.CreateDirectory(folder);
 
                 var path = Path.Combine(folder, fileName);

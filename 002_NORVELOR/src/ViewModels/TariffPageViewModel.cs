@@ -16,7 +16,7 @@ namespace NORVELOR.ViewModels
     {
         private static Logger Log = LogManager.GetCurrentClassLogger();
 
-        private const string PDFUrlString = "https://forms.insurer.example/forms/form312.PDF";
+        private readonly string PDFUrlString = NORVELOR.BusinessLogic.SettingsAccess.ServerSetting.Rebase("https://forms.insurer.example/forms/form312.PDF");
 
         private WeakReference alertPresenter;
         private string webViewSource;
