@@ -15,6 +15,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Xamarin.Forms;
 
 namespace FormsPlatform
@@ -71,12 +72,25 @@ namespace FormsPlatform
         }
 
         /// <summary>
-        /// The screen as text, once the app is idle.
+        /// The screen as text, once the app is idle. While a loading indicator runs on the page, it waits up to five
+        /// seconds more, as a person would: a load that the app starts without awaiting it is not seen by the loop.
         /// </summary>
         public string Show()
         {
             WaitIdle();
+            for (int i = 0; i < 50 && Platform.Dialogs.Count == 0 && Platform.Loop.Invoke(IsLoading); i++)
+            {
+                Thread.Sleep(100);
+                WaitIdle();
+            }
             return Platform.Loop.Invoke(Render);
+        }
+
+        private bool IsLoading()
+        {
+            var lines = new List<string>();
+            Render(VisiblePage(), lines);
+            return lines.Contains("(busy...)");
         }
 
         /// <summary>
