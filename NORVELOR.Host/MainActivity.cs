@@ -17,6 +17,7 @@ namespace NORVELOR.Host
         {
             Platform.Init();
             DependencyService.Register<IPlatformActionsService, PlatformActionsService>();
+            DependencyService.Register<ICardscanService, CardscanService>();
             return Platform.Start(() => new App());
         }
     }
