@@ -6,6 +6,8 @@ using UtilityPortal;
 using Xamarin.Forms;
 using Xunit;
 
+using static NORVELOR.Tests.AppSession;
+
 namespace NORVELOR.Tests
 {
     /// <summary>
@@ -22,43 +24,8 @@ namespace NORVELOR.Tests
             this.portal = portal;
         }
 
-        /// <summary>
-        /// A fresh app logged in as the user (logged out first if a session was left); the app then shows My Account.
-        /// </summary>
-        private static TextScreen LogIn(string username, string password)
-        {
-            var screen = MainActivity.Start();
-            if (screen.Menu().Contains("Log Out"))
-            {
-                screen.Tap(screen.Number("Log Out"));
-                screen.Menu();
-            }
-            screen.Tap(screen.Number("Log In"));
-            screen.Type(screen.Number("Username"), username);
-            screen.Type(screen.Number("Password"), password);
-            screen.Tap(screen.Number("(Log In)"));
-            return screen;
-        }
 
-        private static void LogOut(TextScreen screen)
-        {
-            screen.Menu();
-            screen.Tap(screen.Number("Log Out"));
-        }
 
-        /// <summary>
-        /// The screen once the page's load (not an operation the screen waits for) has ended.
-        /// </summary>
-        private static string Loaded(TextScreen screen)
-        {
-            var shown = screen.Show();
-            for (int i = 0; i < 100 && shown.Contains("(busy...)"); i++)
-            {
-                Thread.Sleep(50);
-                shown = screen.Show();
-            }
-            return shown;
-        }
 
         [Fact]
         public void MyAccountShowsTheServersAccountAndEnrolsInEBilling()
@@ -80,7 +47,7 @@ namespace NORVELOR.Tests
             Assert.Contains("Balance | " + PortalState.Money(location.Balance) + "\n", shown);
 
             screen.Tap(screen.Number("Pay my Bill"));
-            Assert.Contains("(Submit Payment)", Loaded(screen));
+            Assert.Contains("(Submit Payment)", screen.Show());
             LogOut(screen);
         }
 
@@ -90,7 +57,7 @@ namespace NORVELOR.Tests
             var screen = LogIn("asmith", "Spring2026");
             screen.Menu();
             screen.Tap(screen.Number("Profile"));
-            var shown = Loaded(screen);
+            var shown = screen.Show();
             Assert.Contains("picker State: Florida", shown);
 
             screen.Type(screen.Number("@"), "alan@bakery");

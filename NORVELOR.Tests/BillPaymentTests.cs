@@ -6,6 +6,8 @@ using NORVELOR.Helpers.StringValidation;
 using NORVELOR.Host;
 using Xunit;
 
+using static NORVELOR.Tests.AppSession;
+
 namespace NORVELOR.Tests
 {
     /// <summary>
@@ -22,29 +24,7 @@ namespace NORVELOR.Tests
             this.portal = portal;
         }
 
-        /// <summary>
-        /// A fresh app logged in as jdoe (logged out first if a session was left), on My Account.
-        /// </summary>
-        private static TextScreen LogIn()
-        {
-            var screen = MainActivity.Start();
-            if (screen.Menu().Contains("Log Out"))
-            {
-                screen.Tap(screen.Number("Log Out"));
-                screen.Menu();
-            }
-            screen.Tap(screen.Number("Log In"));
-            screen.Type(screen.Number("Username"), "jdoe");
-            screen.Type(screen.Number("Password"), "Welcome123");
-            screen.Tap(screen.Number("(Log In)"));
-            return screen;
-        }
 
-        private static void LogOut(TextScreen screen)
-        {
-            screen.Menu();
-            screen.Tap(screen.Number("Log Out"));
-        }
 
         private static decimal Balance(string shown) =>
             decimal.Parse(Regex.Match(shown, @"\nBalance \| (\S+)").Groups[1].Value, NumberStyles.Currency, new CultureInfo("en-US"));

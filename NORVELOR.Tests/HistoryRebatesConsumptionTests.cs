@@ -4,6 +4,8 @@ using NORVELOR.Host;
 using UtilityPortal;
 using Xunit;
 
+using static NORVELOR.Tests.AppSession;
+
 namespace NORVELOR.Tests
 {
     /// <summary>
@@ -22,23 +24,6 @@ namespace NORVELOR.Tests
 
         private Location Home => portal.State.Customers.Single(c => c.UserName == "jdoe").Locations.Single(l => l.LocationID == 7);
 
-        /// <summary>
-        /// A fresh app logged in as jdoe through the menu (a session left by another test is logged out first).
-        /// </summary>
-        private static TextScreen LogIn()
-        {
-            var screen = MainActivity.Start();
-            if (screen.Menu().Contains("Log Out"))
-            {
-                screen.Tap(screen.Number("Log Out"));
-                screen.Menu();
-            }
-            screen.Tap(screen.Number("Log In"));
-            screen.Type(screen.Number("Username"), "jdoe");
-            screen.Type(screen.Number("Password"), "Welcome123");
-            screen.Tap(screen.Number("(Log In)"));
-            return screen;
-        }
 
         private static string Open(TextScreen screen, string item)
         {
@@ -54,11 +39,6 @@ namespace NORVELOR.Tests
             return int.Parse(Regex.Match(shown, $@"\[(\d+)\] \({Regex.Escape(caption)}\)").Groups[1].Value);
         }
 
-        private static void LogOut(TextScreen screen)
-        {
-            screen.Menu();
-            screen.Tap(screen.Number("Log Out"));
-        }
 
         [Fact]
         public async Task BillingHistoryShowsTheLedgerAndOpensTheStatementPdf()

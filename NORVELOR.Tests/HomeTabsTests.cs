@@ -86,11 +86,6 @@ namespace NORVELOR.Tests
             var screen = MainActivity.Start();
             screen.Menu();
             var shown = screen.Tap(screen.Number("Tariff"));
-            for (int i = 0; i < 100 && shown.Contains("(busy...)"); i++)
-            {
-                Thread.Sleep(100);
-                shown = screen.Show();
-            }
 
             Assert.DoesNotContain("(busy...)", shown);
             var source = Regex.Match(shown, @"web: file:///android_asset/pdfjs/web/viewer\.html\?file=file://(\S+)");

@@ -1,4 +1,6 @@
+using FormsPlatform;
 using Microsoft.AspNetCore.Builder;
+using NORVELOR.Host;
 using UtilityPortal;
 using Xunit;
 
@@ -66,6 +68,34 @@ namespace NORVELOR.Tests
         public void Dispose()
         {
             Stop();
+        }
+    }
+
+    /// <summary>
+    /// The app driven as a customer would: a fresh app logged in through the menu (a session left by another test
+    /// is logged out first; the app then shows My Account), and logging out.
+    /// </summary>
+    public static class AppSession
+    {
+        public static TextScreen LogIn(string username = "jdoe", string password = "Welcome123")
+        {
+            var screen = MainActivity.Start();
+            if (screen.Menu().Contains("Log Out"))
+            {
+                screen.Tap(screen.Number("Log Out"));
+                screen.Menu();
+            }
+            screen.Tap(screen.Number("Log In"));
+            screen.Type(screen.Number("Username"), username);
+            screen.Type(screen.Number("Password"), password);
+            screen.Tap(screen.Number("(Log In)"));
+            return screen;
+        }
+
+        public static void LogOut(TextScreen screen)
+        {
+            screen.Menu();
+            screen.Tap(screen.Number("Log Out"));
         }
     }
 }
