@@ -29,13 +29,20 @@ namespace NORVELOR.Tests
         private static decimal Balance(string shown) =>
             decimal.Parse(Regex.Match(shown, @"\nBalance \| (\S+)").Groups[1].Value, NumberStyles.Currency, new CultureInfo("en-US"));
 
+        private decimal PineStreetBalance() =>
+            portal.State.Customers.Single(c => c.UserName == "jdoe").Locations.Single(l => l.Address == "35 Pine Street").Balance;
+
         /// <summary>
-        /// Pay my Bill, the method picked and the amount typed; gives the number of the payment section's first
-        /// element (Scan credit card for a new card).
+        /// Pay my Bill, the location (if given) and the method picked and the amount typed; gives the number of the
+        /// payment section's first element (Scan credit card for a new card).
         /// </summary>
-        private static int Open(TextScreen screen, string method, string amount)
+        private static int Open(TextScreen screen, string method, string amount, string location = null)
         {
             screen.Tap(screen.Number("(Pay my Bill)"));
+            if (location != null)
+            {
+                screen.Pick(screen.Number("picker Location"), location);
+            }
             screen.Pick(screen.Number("picker Payment Method"), method);
             screen.Type(screen.Number("picker Payment Method") + 1, amount);
             return screen.Number("(Submit Payment)") + 7;
@@ -64,11 +71,12 @@ namespace NORVELOR.Tests
         }
 
         [Fact]
-        public void NewCardIsRefusedWhenInvalidThenPaysAndTheSurveyCloses()
+        public void NewCardIsRefusedWhenInvalidThenItAndASavedCardPayThePickedLocation()
         {
             var screen = LogIn();
             var before = Balance(screen.Show());
-            var first = Open(screen, "New Credit Card", "5");
+            var pineStreet = PineStreetBalance();
+            var first = Open(screen, "New Credit Card", "5", "35 Pine Street, Cedar Hills");
             NewCard(screen, first, "4111111111111112", save: false);
 
             Assert.Contains("** alert: Error\nIncorrect fields are marked with red", screen.Tap(screen.Number("(Submit Payment)")));
@@ -78,7 +86,11 @@ namespace NORVELOR.Tests
 
             Assert.StartsWith("== BillPaymentSurveyPage ==", survey);
             Assert.Matches(@"\nAmount: \$5\.00\nConfirmation: P\d+\nDate: ", survey);
-            Assert.Equal(before - 5, Balance(screen.Tap(screen.Number("(Close)"))));
+            Assert.Equal(before, Balance(screen.Tap(screen.Number("(Close)"))));
+            Open(screen, "Saved Card - XXXX1111", "1", "35 Pine Street, Cedar Hills");
+            Submit(screen);
+            Assert.Equal(before, Balance(screen.Tap(screen.Number("(Close)"))));
+            Assert.Equal(pineStreet - 6, PineStreetBalance());
             LogOut(screen);
         }
 

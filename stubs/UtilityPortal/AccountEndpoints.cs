@@ -20,8 +20,10 @@ namespace UtilityPortal
             app.MapPost("/account/AccProfile", async (HttpRequest r) => await WithBody(s, r, UpdateProfile));
             app.MapPut("/account/SetBillStatus", async (HttpRequest r) => await WithBody(s, r, SetBillStatus));
             app.MapGet("/account/GetBillForLocation", (HttpRequest r) => Locked(s, () => WithLocation(s, r, "locationID", BillForLocation)));
-            app.MapGet("/account/GetPaymentProfiles", (HttpRequest r) => Locked(s, () => WithLocation(s, r, "locationID", (session, l) =>
-                Results.Text(JsonSerializer.Serialize(session.Customer.PaymentProfiles.Where(p => p.LocationID == l.LocationID), PortalState.Json),
+            // The account's saved methods, whichever location they were saved for: the app loads them once a page and
+            // keeps them when another location is picked.
+            app.MapGet("/account/GetPaymentProfiles", (HttpRequest r) => Locked(s, () => WithLocation(s, r, "locationID", (session, _) =>
+                Results.Text(JsonSerializer.Serialize(session.Customer.PaymentProfiles, PortalState.Json),
                     "application/json; charset=utf-8"))));
             app.MapPost("/account/SavePaymentProfile", async (HttpRequest r) => await WithBody(s, r, SavePaymentProfile));
             app.MapPost("/account/DeletePaymentProfile", async (HttpRequest r) => await WithBody(s, r, DeletePaymentProfile));
@@ -288,7 +290,7 @@ namespace UtilityPortal
             }
             var card = b.Text("method") == "CC";
             var number = Masked(card ? b.Text("ccNumber") : b.Text("accNumber"));
-            if (c.PaymentProfiles.Any(p => p.LocationID == location.LocationID && p.Method == b.Text("method") && (card ? p.CCNumber : p.BankAcctNum) == number))
+            if (c.PaymentProfiles.Any(p => p.Method == b.Text("method") && (card ? p.CCNumber : p.BankAcctNum) == number))
             {
                 return Portal.Envelope(new { Success = true, Message = "This payment method is already saved" });
             }

@@ -868,7 +868,7 @@ namespace NORVELOR.ViewModels
 
             var paymentMethodModel = new PaymentMethodNetworkModel
             {
-                locationID = AccountInfo.LocationID,
+                locationID = SelectedLocation.ID,
 
                 method = selectedPaymentMethod.Type == PaymentMethodType.CreditCard ? "CC" : "ECHECK",
 
@@ -968,7 +968,7 @@ namespace NORVELOR.ViewModels
             billPaymentModel.token = userService.Token;
             billPaymentModel.username = userService.Username;
             billPaymentModel.accountNo = userService.AccountNo;
-            billPaymentModel.locationID = AccountInfo.LocationID;
+            billPaymentModel.locationID = SelectedLocation.ID;
             billPaymentModel.payAmount = payAmount;
             billPaymentModel.paymentProfileID = paymentProfile.PaymentProfileID;
             billPaymentModel.profileID = paymentProfile.ProfileID;
@@ -1071,7 +1071,7 @@ namespace NORVELOR.ViewModels
             {
                 Log.Info("Deleting payment method...");
                 // The location passed here comes from userService, whereas the payment calls use
-                // AccountInfo.LocationID.
+                // the location picked on the page (SelectedLocation).
                 var apiResult = deletePaymentProfileService.DeletePaymentProfile(userService.Token, userService.Username, userService.AccountNo, userService.LocationId, paymentProfileId, paymentId, out var serviceResult);
                 Log.Info($"Delete result: {serviceResult}");
                 if (!serviceResult.Success)
