@@ -1,4 +1,5 @@
 using System.Net;
+using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
 using NORVELOR.BusinessLogic.Services;
 using Xunit;
@@ -76,6 +77,14 @@ namespace NORVELOR.Tests
             Assert.Equal(host + "/account/GetFAQs?x=1&y=2", config.ServiceUrl("account/GetFAQs", "x", 1, "y", 2).ToString());
             Assert.Equal(host + "/account/GetFAQs?a=b&x=1", config.ServiceUrl("account/GetFAQs?a=b", "x", 1).ToString());
             Assert.Equal(host + "/account/GetFAQs?x=1", config.ServiceUrl("account/GetFAQs", "x", 1, "dangling").ToString());
+        }
+
+        [Fact]
+        public void ContactsWithoutAnEmailComposeAnEmptyEmailsSection()
+        {
+            var composer = new ContactContentComposer(new List<ContactNetworkModel> { new ContactNetworkModel { Type = "location ", Title = "Main Office" } });
+            Assert.Equal("", composer.EmailsHtml());
+            Assert.Equal("Main Office", composer.OfficeLocationsModels().Single().name);
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Globalization;
+using System.Net;
 using NORVELOR.BusinessLogic.Models;
 using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
@@ -59,6 +60,30 @@ namespace NORVELOR.Tests
         {
             using var client = new HttpClient();
             return client.GetByteArrayAsync(url).Result;
+        }
+
+        /// <summary>
+        /// A server on a free loopback port that answers every request with 200 and the current body.
+        /// </summary>
+        private static HttpListener Replying(Func<string> body)
+        {
+            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            port.Start();
+            var prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
+            port.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add(prefix);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (true)
+                {
+                    var context = await listener.GetContextAsync();
+                    context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(body()));
+                    context.Response.Close();
+                }
+            });
+            return listener;
         }
 
         [Fact]
@@ -210,8 +235,74 @@ namespace NORVELOR.Tests
         }
 
         [Fact]
+        public void QueryValuesWithReservedCharactersReachTheServerAsTyped()
+        {
+            var customer = portal.State.Customers.Single(c => c.UserName == "asmith");
+            customer.UserName = "a.smith+bakery";
+            try
+            {
+                var s = Login("a.smith+bakery", "Spring2026");
+                Assert.Equal(12, new GetConsumptionDataService(Config).GetConsumptionData(s.Token, s.UserName, s.AccountNo, 12, out _).ConsumptionRecords.Count);
+                Assert.NotNull(new GetBillForLocationService(Config).GetBillForLocation(s.Token, s.UserName, s.AccountNo, 12, out _));
+                Assert.NotNull(new GetPaymentProfilesService(Config).GetPaymentProfiles(s.Token, s.UserName, s.AccountNo, 12, out _));
+                Assert.NotNull(new GetBillingStatementPDFService(Config).GetBillingStatementPDFUri(s.Token, s.UserName, s.AccountNo, 5301, out _));
+                var survey = new SendPaymentSurveyService(Config).SendPaymentSurvey(new SendPaymentSurveyService.Parameters
+                {
+                    token = s.Token, username = s.UserName, accountNo = s.AccountNo, userMessage = "Quick & easy",
+                }, out _);
+                Assert.Equal("Thank you for your feedback!", survey);
+                Assert.Contains(portal.State.Comments, c => c.Text == "Quick & easy" && c.UserName == "a.smith+bakery");
+            }
+            finally
+            {
+                customer.UserName = "asmith";
+            }
+        }
+
+        [Fact]
+        public void AReplyWithoutItsDataIsIncorrectDataAndNotALink()
+        {
+            var body = "";
+            using var server = Replying(() => body);
+            Environment.SetEnvironmentVariable("NORVELOR_SERVER", server.Prefixes.Single());
+            try
+            {
+                var calls = new List<Func<(object Value, NetworkServiceResult Result)>>
+                {
+                    () => (new NewsNetworkService(Config).GetLatestNews(out var r), r),
+                    () => (new TipsNetworkService(Config).GetRandomTipOfTheDay(out var r), r),
+                    () => (new ContactsNetworkService(Config).GetAllContacts(out var r), r),
+                    () => (new FAQsNetworkService(Config).GetAllFAQs(out var r), r),
+                    () => (new GetConsumptionDataService(Config).GetConsumptionData("t", "u", "a", 7, out var r), r),
+                    () => (new SavePaymentProfileService(Config).SavePaymentMethod(new PaymentMethodNetworkModel(), out var r), r),
+                    () => (new SetEBillStatusService(Config).UpdateEBillStatus(new EBillStatusNetworkModel(), out var r), r),
+                    () => (new UpdateProfileService(Config).UpdateProfileInfo(new UpdateProfileInfoNetworkModel(), out var r) ? "updated" : null, r),
+                    () => (new GenerateServiceOrderRequest().Perform(Config, new GenerateServiceOrderRequest.Parameters(), out var r), r),
+                    () => (new GetAddressCandidatesRequest().Perform(Config, new GetAddressCandidatesRequest.Parameters(), out var r), r),
+                    () => (new GetBillingStatementPDFService(Config).GetBillingStatementPDFUri("t", "u", "a", 5106, out var r), r),
+                };
+                foreach (var reply in new[] { "", "{}", "{\"Data\":null}", "{\"Data\":{\"Success\":false},\"error\":{\"code\":400}}" })
+                {
+                    body = reply;
+                    Assert.All(calls.Skip(reply.Contains("Success") ? 9 : 0), call =>
+                    {
+                        var (value, result) = call();
+                        Assert.Null(value);
+                        Assert.Equal(NetworkServiceResult.ErrorType.Deserialization, result.Error);
+                    });
+                }
+            }
+            finally
+            {
+                portal.Start();
+            }
+        }
+
+        [Fact]
         public async Task CheckGasChainClassifiesTheAddressAndTakesTheOrder()
         {
+            // Under a comma-decimal culture the coordinates still travel with decimal points.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var gas = new CheckGasAvailabilityService(Config);
             async Task<(List<List<double>> Pipe, double Meters)> Chain(AddressCandidate c)
             {
@@ -247,6 +338,7 @@ namespace NORVELOR.Tests
             Assert.False(order.IsError);
             var stored = Assert.Single(portal.State.ServiceOrders, o => o.OrderRequestID == id);
             Assert.Equal(("240 Oak Avenue", "Guaranteed", "residential"), (stored.Address, stored.Availability, stored.AddressType));
+            Assert.Equal(FormattableString.Invariant($"{near.GeoPositionX},{near.GeoPositionY}"), stored.CandidateSelectionGeometry);
         }
     }
 }

@@ -14,7 +14,7 @@ namespace UtilityPortal
 
         public static void Map(WebApplication app, PortalState s)
         {
-            app.MapGet("/account/Login", (HttpRequest r) => Locked(s, () => Login(s, r.Query["username"], r.Query["password"])));
+            app.MapPost("/account/Login", async (HttpRequest r) => await WithBody(s, r, (st, _, b) => Login(st, b.Text("username"), b.Text("password")), authenticate: false));
             app.MapGet("/account/getaccountinfo", (HttpRequest r) => Locked(s, () => WithSession(s, r, session =>
                 Portal.Envelope(AccountInfo(session.Customer, session.Location)))));
             app.MapPost("/account/AccProfile", async (HttpRequest r) => await WithBody(s, r, UpdateProfile));

@@ -4,6 +4,7 @@ using NLog;
 using System;
 using System.IO;
 using System.Net;
+using System.Text;
 
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
 
@@ -65,14 +66,21 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var urlPart = this.urlSubpath + "?username=" + Uri.EscapeDataString(username ?? string.Empty) + "&password=" + Uri.EscapeDataString(password ?? string.Empty);
-                var urlPath = this.serviceConfig.ServiceUrl(urlPart);
+                var urlPath = this.serviceConfig.ServiceUrl(this.urlSubpath);
                 var request = (HttpWebRequest)WebRequest.Create(urlPath);
 
-                request.Method = "GET";
+                request.Method = "POST";
                 request.Accept = "application/json";
                 request.UserAgent = this.serviceConfig.DefaultUserAgent();
-                
+                request.ContentType = "application/json; charset=utf-8";
+
+                // The credentials travel in the body, so the password stays out of the URL.
+                var data = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new { username, password }, Formatting.None));
+                using (var stream = request.GetRequestStream())
+                {
+                    stream.Write(data, 0, data.Length);
+                }
+
                 var executor = new NetworkRequestExecutor();
 
                 var result = new NetworkServiceResult(executor.GetResult(request, out resultBody));
@@ -104,6 +112,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(resultBody);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
 
                 return responseObj.Data.LoginResult();
             }

@@ -68,6 +68,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(resultBody);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
 
                 return responseObj.Data.BillingHistory;
             }

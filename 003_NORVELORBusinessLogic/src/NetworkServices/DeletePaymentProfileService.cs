@@ -74,6 +74,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // A negative server answer is only logged here, and the caller learns of it from
                 // the false return value.
                 if (!responseObj.Data.Success)

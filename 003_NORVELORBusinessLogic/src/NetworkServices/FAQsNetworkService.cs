@@ -59,6 +59,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
 
                 return responseObj.Data.FAQs;
             }

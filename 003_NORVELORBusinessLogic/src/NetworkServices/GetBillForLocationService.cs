@@ -33,9 +33,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             string responseData = null;
             try
             {
-                // The query values are inserted unescaped, so a token or username containing & or
-                // = would corrupt the query.
-                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, token, username, accountNo, locationID);
+                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, Uri.EscapeDataString(token ?? string.Empty), Uri.EscapeDataString(username ?? string.Empty), Uri.EscapeDataString(accountNo ?? string.Empty), locationID);
                 var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 request.Method = "GET";
                 request.Accept = "application/json";
@@ -66,6 +64,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // The trim removes the symbol and the accounting parentheses before parsing, so
                 // "($12.50)" becomes 12.50 and the sign is lost. If parsing fails, the value is
                 // silently 0. A null Balance or PastDue throws, and that is not caught here.

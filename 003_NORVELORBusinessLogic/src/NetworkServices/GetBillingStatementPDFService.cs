@@ -27,7 +27,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             string responseData = null;
             try
             {
-                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&statmentID={4}", urlSubpath, token, username, accountNo, statementID);
+                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&statmentID={4}", urlSubpath, Uri.EscapeDataString(token ?? string.Empty), Uri.EscapeDataString(username ?? string.Empty), Uri.EscapeDataString(accountNo ?? string.Empty), statementID);
                 var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 request.Method = "GET";
                 request.Accept = "application/json";
@@ -58,9 +58,12 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (string.IsNullOrEmpty(responseObj?.Data?.File))
+                {
+                    throw new JsonSerializationException("The response has no statement file");
+                }
                 // Data.File is treated as a path relative to the service host, so it goes through
-                // the same host joining used for requests. A null File makes Path.Combine return
-                // the host alone.
+                // the same host joining used for requests.
                 return serviceConfig.ServiceUrl(responseObj.Data.File);
             }
             catch (JsonException ex)

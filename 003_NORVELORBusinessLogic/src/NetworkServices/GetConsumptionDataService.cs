@@ -29,8 +29,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             string responseData = null;
             try
             {
-                // The query values are unescaped, as in the other location-based services.
-                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, token, username, accountNo, locationID);
+                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, Uri.EscapeDataString(token ?? string.Empty), Uri.EscapeDataString(username ?? string.Empty), Uri.EscapeDataString(accountNo ?? string.Empty), locationID);
                 var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 request.Method = "GET";
                 request.Accept = "application/json";
@@ -61,6 +60,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
 
                 // Consumption may be null if it is absent from the body. ValueScale is
                 // deserialized but never copied into Result.

@@ -29,7 +29,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             string responseData = null;
             try
             {
-                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, token, username, accountNo, locationID);
+                var url = string.Format("{0}?token={1}&username={2}&accountNo={3}&locationID={4}", urlSubpath, Uri.EscapeDataString(token ?? string.Empty), Uri.EscapeDataString(username ?? string.Empty), Uri.EscapeDataString(accountNo ?? string.Empty), locationID);
                 var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 request.Method = "GET";
                 request.Accept = "application/json";
@@ -59,11 +59,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                // The server returns the array as a JSON string literal: it is wrapped in quotes,
-                // carries escaped CRLFs and backslash-escaped quotes. Stripping them yields a raw
-                // array. It would also strip any legitimate backslash inside values. A null
-                // responseData throws NullReferenceException here, which is not caught.
-                return JsonConvert.DeserializeObject<ResponseObject>(responseData.Trim('"').Replace("\\r\\n", "").Replace("\\", ""));
+                // The server may return the array as a JSON string literal; it is read as a string
+                // first, which undoes its escapes and keeps the quotes and backslashes in values.
+                var array = responseData.TrimStart().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(responseData) : responseData;
+                return JsonConvert.DeserializeObject<ResponseObject>(array);
             }
             catch (JsonException ex)
             {

@@ -13,23 +13,27 @@ namespace NORVELOR.BusinessLogic.NetworkServices
     {
         /// <summary>
         /// Returns the body even for HTTP error statuses, and null when there was no response at
-        /// all. Neither the response nor the reader is disposed.
+        /// all. The response and the reader are disposed, which releases the connection.
         /// </summary>
         public string GetStringResult(HttpWebRequest request)
         {
             try
             {
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                StreamReader readStream = new StreamReader(response.GetResponseStream());
-
-                return readStream.ReadToEnd();
+                using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
+                using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
+                {
+                    return readStream.ReadToEnd();
+                }
             }
             catch (WebException ex)
             {
                 if (ex.Response != null)
                 {
-                    StreamReader readStream = new StreamReader(ex.Response.GetResponseStream());
-                    return readStream.ReadToEnd();
+                    using (ex.Response)
+                    using (StreamReader readStream = new StreamReader(ex.Response.GetResponseStream()))
+                    {
+                        return readStream.ReadToEnd();
+                    }
                 }
                 else return null;
             }
@@ -38,16 +42,18 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         /// <summary>
         /// A WebException carrying a response still yields that response, so the caller can
         /// classify 4xx and 5xx from the status. With no response, null is returned, which
-        /// NetworkServiceResult treats as a timeout.
+        /// NetworkServiceResult treats as a timeout. The reader is disposed, which closes the
+        /// response stream and releases the connection; the response's status stays readable.
         /// </summary>
         public HttpWebResponse GetResult(HttpWebRequest request, out string responseString)
         {
             try
             {
                 HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                StreamReader readStream = new StreamReader(response.GetResponseStream());
-
-                responseString = readStream.ReadToEnd();
+                using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
+                {
+                    responseString = readStream.ReadToEnd();
+                }
 
                 return response;
             }
@@ -56,8 +62,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 var response = (HttpWebResponse)ex.Response;
                 if (response != null)
                 {
-                    StreamReader readStream = new StreamReader(response.GetResponseStream());
-                    responseString = readStream.ReadToEnd();
+                    using (StreamReader readStream = new StreamReader(response.GetResponseStream()))
+                    {
+                        responseString = readStream.ReadToEnd();
+                    }
                 }
                 else responseString = null;
 

@@ -81,8 +81,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var news = JsonConvert.DeserializeObject<ResponseObject>(result);
-                // If the body lacks a Data object this throws a NullReferenceException, which is
-                // outside the JsonException handler and reaches the caller.
+                if (news?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 return news.Data.News;
             }
             catch (JsonException jex)

@@ -91,6 +91,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // A server-side refusal still yields Success true in outResult; the refusal is
                 // carried only in the returned model's Success and Message.
                 return new ResultWithMessageNetworkModel

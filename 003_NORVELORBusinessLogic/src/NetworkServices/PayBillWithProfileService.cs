@@ -88,6 +88,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // Transport success and payment success are separate: outResult reports the call,
                 // the returned model reports the payment outcome.
                 return new ResultWithMessageNetworkModel

@@ -31,9 +31,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                // Parameters are placed into the query string as given, without escaping, so
-                // values containing reserved URL characters change the request.
-                string requestData = $"{urlSubpath}?token={token}&username={username}&accountNo={accountNo}&filename={imageFilename}";
+                string requestData = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&filename={Uri.EscapeDataString(imageFilename ?? "")}";
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(requestData));
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Accept = "application/json";

@@ -40,9 +40,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                // Query values are inserted without escaping; locationId is an int so it needs
-                // none, the strings do.
-                string requestData = $"{urlSubpath}?token={token}&username={username}&accountNo={accountNo}&locationId={locationId}";
+                // The strings are escaped; locationId is an int so it needs none.
+                string requestData = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&locationId={locationId}";
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(requestData));
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Accept = "application/json";
@@ -77,8 +76,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // First pass unwraps the envelope; second pass parses the embedded string into the
                 // list.
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                // A null Data string makes the second deserialize throw an ArgumentNullException,
-                // which the JsonException handler does not catch.
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 return JsonConvert.DeserializeObject<List<RebateNetworkModel>>(data.Data);
             }
             catch (JsonException jex)

@@ -91,6 +91,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // The save outcome is in the returned Success and Message; outResult only says
                 // whether the call and parsing worked.
                 return new ResultWithMessageNetworkModel

@@ -37,9 +37,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public string SendPaymentSurvey(Parameters parameters, out NetworkServiceResult outResult)
         {
-            // Only the message is URL-escaped; token, username and accountNo go in as given. A
-            // null message becomes an empty msg parameter.
-            string requestData = $"token={parameters.token}&username={parameters.username}&accountNo={parameters.accountNo}&msg={Uri.EscapeDataString(parameters.userMessage ?? "")}";
+            // Every value is URL-escaped. A null message becomes an empty msg parameter.
+            string requestData = $"token={Uri.EscapeDataString(parameters.token ?? "")}&username={Uri.EscapeDataString(parameters.username ?? "")}&accountNo={Uri.EscapeDataString(parameters.accountNo ?? "")}&msg={Uri.EscapeDataString(parameters.userMessage ?? "")}";
 
             string result = null;
             try

@@ -91,6 +91,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 // Whether the status changed is in the returned Success; outResult only reports
                 // the call and parsing.
                 return new ResultWithMessageNetworkModel

@@ -78,8 +78,11 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                // Server field Body becomes Text; a missing Data object throws a
-                // NullReferenceException that is not caught here.
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
+                // Server field Body becomes Text.
                 return new TipNetworkModel { Title = data.Data.Title, Text = data.Data.Body };
             }
             catch (JsonException jex)

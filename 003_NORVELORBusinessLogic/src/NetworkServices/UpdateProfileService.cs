@@ -95,8 +95,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             try
             {
                 var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                // A missing Data object throws a NullReferenceException that the JsonException
-                // handler does not catch.
+                if (data?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
                 return data.Data.Success;
             }
             catch (JsonException jex)

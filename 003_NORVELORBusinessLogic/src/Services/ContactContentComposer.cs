@@ -60,7 +60,7 @@ namespace NORVELOR.BusinessLogic.Services
             return networkModels
                 .Where(m => m.Type.Trim() == "email")
                 .Select(m => EmailHtmlForNetworkModel(m))
-                .Aggregate((arg1, arg2) => arg1 + arg2);
+                .Aggregate("", (arg1, arg2) => arg1 + arg2);
         }
 
         private string OfficeLocationHtmlForNetworkModel(ContactNetworkModel networkModel)

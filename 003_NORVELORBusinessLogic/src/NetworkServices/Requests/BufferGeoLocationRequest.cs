@@ -26,7 +26,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             // Input and output are in WGS84 (4326) but the buffer is computed in Web Mercator
             // (3857), so the 150 distance is in that projection's units rather than degrees.
             var feURL = $"{urlPath}" +
-                $"?geometries={parameters.GeoLocationX},{parameters.GeoLocationY}" +
+                FormattableString.Invariant($"?geometries={parameters.GeoLocationX},{parameters.GeoLocationY}") +
                 "&inSR=4326&outSR=4326&bufferSR=3857&distances=150&f=pjson";
 
             var feData = (string)null;

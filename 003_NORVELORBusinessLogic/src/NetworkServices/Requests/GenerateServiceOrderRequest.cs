@@ -32,7 +32,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
                 Zip = parameters.Zip,
                 Latitude = parameters.Latitude,
                 Longitude = parameters.Longitude,
-                CandidateSelectionGeometry = $"{parameters.CandidateSelectionGeometryX},{parameters.CandidateSelectionGeometryY}",
+                CandidateSelectionGeometry = FormattableString.Invariant($"{parameters.CandidateSelectionGeometryX},{parameters.CandidateSelectionGeometryY}"),
                 Distance = parameters.Distance,
                 AddressType = parameters.AddressType.ToString()
             });
@@ -91,10 +91,13 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var goSoResponderObject = JsonConvert.DeserializeObject<ResponseObject>(goSoData);
+                if (goSoResponderObject?.Data == null)
+                {
+                    throw new JsonSerializationException("The response has no Data object");
+                }
 
                 // If the backend reports Success false, null is returned while outResult still
-                // shows a successful network call. A response without Data throws
-                // NullReferenceException, which the JsonException handler does not catch.
+                // shows a successful network call.
                 return goSoResponderObject.Data.Success ? goSoResponderObject.Data.ServiceOrderID : null;
             }
             catch (JsonException ex)

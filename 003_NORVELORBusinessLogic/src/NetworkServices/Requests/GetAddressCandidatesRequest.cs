@@ -61,9 +61,13 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var httpResponderObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
+                if (httpResponderObject?.candidates == null)
+                {
+                    throw new JsonSerializationException("The response has no candidates list");
+                }
 
-                // A response without a candidates list throws ArgumentNullException, which the
-                // JsonException handler does not catch. An empty list yields an empty result.
+                // A response without a candidates list, such as the geocoder's error answer, is a
+                // Deserialization failure. An empty list yields an empty result.
                 return httpResponderObject.candidates
                     .Select(c => new AddressCandidate()
                     {

@@ -22,7 +22,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             // reverseGeolocate
             var urlString =
                 $"{urlPath}" +
-                $"?location={parameters.Location.Longitude},{parameters.Location.Latitude}" +
+                FormattableString.Invariant($"?location={parameters.Location.Longitude},{parameters.Location.Latitude}") +
                 "&distance='200'" +
                 "&ourSR=''" +
                 "&f=pjson";
