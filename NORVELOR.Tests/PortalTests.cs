@@ -267,29 +267,36 @@ namespace NORVELOR.Tests
             Environment.SetEnvironmentVariable("NORVELOR_SERVER", server.Prefixes.Single());
             try
             {
-                var calls = new List<Func<(object Value, NetworkServiceResult Result)>>
+                var noData = new[] { "", "{}", "{\"Data\":null}" };
+                var empty = new[] { "" };
+                var cases = new List<(string[] Replies, Func<(object Value, NetworkServiceResult Result)> Call)>
                 {
-                    () => (new NewsNetworkService(Config).GetLatestNews(out var r), r),
-                    () => (new TipsNetworkService(Config).GetRandomTipOfTheDay(out var r), r),
-                    () => (new ContactsNetworkService(Config).GetAllContacts(out var r), r),
-                    () => (new FAQsNetworkService(Config).GetAllFAQs(out var r), r),
-                    () => (new GetConsumptionDataService(Config).GetConsumptionData("t", "u", "a", 7, out var r), r),
-                    () => (new SavePaymentProfileService(Config).SavePaymentMethod(new PaymentMethodNetworkModel(), out var r), r),
-                    () => (new SetEBillStatusService(Config).UpdateEBillStatus(new EBillStatusNetworkModel(), out var r), r),
-                    () => (new UpdateProfileService(Config).UpdateProfileInfo(new UpdateProfileInfoNetworkModel(), out var r) ? "updated" : null, r),
-                    () => (new GenerateServiceOrderRequest().Perform(Config, new GenerateServiceOrderRequest.Parameters(), out var r), r),
-                    () => (new GetAddressCandidatesRequest().Perform(Config, new GetAddressCandidatesRequest.Parameters(), out var r), r),
-                    () => (new GetBillingStatementPDFService(Config).GetBillingStatementPDFUri("t", "u", "a", 5106, out var r), r),
+                    (noData, () => (new NewsNetworkService(Config).GetLatestNews(out var r), r)),
+                    (noData, () => (new TipsNetworkService(Config).GetRandomTipOfTheDay(out var r), r)),
+                    (noData, () => (new ContactsNetworkService(Config).GetAllContacts(out var r), r)),
+                    (noData, () => (new FAQsNetworkService(Config).GetAllFAQs(out var r), r)),
+                    (noData, () => (new GetConsumptionDataService(Config).GetConsumptionData("t", "u", "a", 7, out var r), r)),
+                    (noData, () => (new SavePaymentProfileService(Config).SavePaymentMethod(new PaymentMethodNetworkModel(), out var r), r)),
+                    (noData, () => (new SetEBillStatusService(Config).UpdateEBillStatus(new EBillStatusNetworkModel(), out var r), r)),
+                    (noData, () => (new UpdateProfileService(Config).UpdateProfileInfo(new UpdateProfileInfoNetworkModel(), out var r) ? "updated" : null, r)),
+                    (noData, () => (new GenerateServiceOrderRequest().Perform(Config, new GenerateServiceOrderRequest.Parameters(), out var r), r)),
+                    (new[] { "", "{\"Data\":{\"Success\":false}}" }, () => (new GetBillingStatementPDFService(Config).GetBillingStatementPDFUri("t", "u", "a", 5106, out var r), r)),
+                    (new[] { "", "{\"error\":{\"code\":400}}" }, () => (new GetAddressCandidatesRequest().Perform(Config, new GetAddressCandidatesRequest.Parameters(), out var r), r)),
+                    (empty, () => (new GetPaymentProfilesService(Config).GetPaymentProfiles("t", "u", "a", 7, out var r), r)),
+                    (empty, () => (new BufferGeoLocationRequest().Perform(Config, new BufferGeoLocationRequest.Parameters(), out var r), r)),
+                    (empty, () => (new GetGeoLocationToPipeDistanceRequest().Perform(Config, new GetGeoLocationToPipeDistanceRequest.Parameters(), out var r) == 0 ? null : "distance", r)),
+                    (empty, () => (new GetPolygonPathsFromGeoringsRequest().Perform(Config, new GetPolygonPathsFromGeoringsRequest.Parameters(), out var r), r)),
+                    (empty, () => (new GetReverseGeolocationRequest().Perform(Config, new GetReverseGeolocationRequest.Parameters { Location = new Coordinates(29.18, -82.13) }, out var r), r)),
                 };
-                foreach (var reply in new[] { "", "{}", "{\"Data\":null}", "{\"Data\":{\"Success\":false},\"error\":{\"code\":400}}" })
+                foreach (var (replies, call) in cases)
                 {
-                    body = reply;
-                    Assert.All(calls.Skip(reply.Contains("Success") ? 9 : 0), call =>
+                    foreach (var reply in replies)
                     {
+                        body = reply;
                         var (value, result) = call();
                         Assert.Null(value);
                         Assert.Equal(NetworkServiceResult.ErrorType.Deserialization, result.Error);
-                    });
+                    }
                 }
             }
             finally

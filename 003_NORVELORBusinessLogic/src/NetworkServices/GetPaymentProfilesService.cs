@@ -62,7 +62,12 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // The server may return the array as a JSON string literal; it is read as a string
                 // first, which undoes its escapes and keeps the quotes and backslashes in values.
                 var array = responseData.TrimStart().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(responseData) : responseData;
-                return JsonConvert.DeserializeObject<ResponseObject>(array);
+                var profiles = JsonConvert.DeserializeObject<ResponseObject>(array);
+                if (profiles == null)
+                {
+                    throw new JsonSerializationException("The response is empty");
+                }
+                return profiles;
             }
             catch (JsonException ex)
             {

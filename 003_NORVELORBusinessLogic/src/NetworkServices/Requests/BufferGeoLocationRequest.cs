@@ -64,6 +64,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var feResponderObject = JsonConvert.DeserializeObject<ResponseObject>(feData);
+                if (feResponderObject == null)
+                {
+                    throw new JsonSerializationException("The response is empty");
+                }
 
                 // Any missing level (no geometries, no rings) yields an empty list, not null; null
                 // is kept to mean the request or parsing failed.

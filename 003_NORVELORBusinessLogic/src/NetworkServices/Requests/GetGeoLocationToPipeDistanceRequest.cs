@@ -97,6 +97,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var responseObject = JsonConvert.DeserializeObject<ResponseObject>(networkData);
+                if (responseObject == null)
+                {
+                    throw new JsonSerializationException("The response is empty");
+                }
 
                 // A body without a distance field still deserializes and gives 0.
                 return responseObject.distance;

@@ -90,6 +90,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var responseObject = JsonConvert.DeserializeObject<ResponseObject>(networkData);
+                if (responseObject == null)
+                {
+                    throw new JsonSerializationException("The response is empty");
+                }
 
                 // Only the first path of the first feature is returned and any other matches are
                 // ignored. With no features the result is an empty list, while null means failure.

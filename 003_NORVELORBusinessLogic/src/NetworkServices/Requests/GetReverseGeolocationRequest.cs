@@ -59,6 +59,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             try
             {
                 var httpResponderObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
+                if (httpResponderObject == null)
+                {
+                    throw new JsonSerializationException("The response is empty");
+                }
 
                 // When there is no match the response has no address object, so a null here means
                 // not found, not an error.
