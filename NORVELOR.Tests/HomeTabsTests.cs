@@ -1,6 +1,8 @@
+using System.Collections.Concurrent;
 using System.Net;
 using System.Text.RegularExpressions;
 using NORVELOR.Host;
+using NORVELOR.ViewModels;
 using UtilityPortal;
 using Xunit;
 
@@ -8,7 +10,8 @@ namespace NORVELOR.Tests
 {
     /// <summary>
     /// The home screen's NEWS, CONTACT and GAS INFO tabs and the menu's Tariff, through the head's setup and the text
-    /// screen, against the server's content (which no test changes).
+    /// screen (a tab's load cancelled as it starts, on its view model), against the server's content (which no test
+    /// changes).
     /// </summary>
     [Collection("portal")]
     public class HomeTabsTests
@@ -30,6 +33,41 @@ namespace NORVELOR.Tests
         }
 
         private static string Html(string body) => "web html: " + Regex.Replace(body, @"\s+", " ").Trim();
+
+        /// <summary>
+        /// A main thread on which a tab's load is cancelled as its worker starts, before its work begins; the
+        /// load's completion runs when Load returns.
+        /// </summary>
+        private sealed class CancelledAtStart : SynchronizationContext
+        {
+            private readonly BlockingCollection<Action> posted = new BlockingCollection<Action>();
+            private readonly Action cancel;
+
+            private CancelledAtStart(Action cancel)
+            {
+                this.cancel = cancel;
+            }
+
+            public override void OperationStarted() => cancel();
+
+            public override void Post(SendOrPostCallback d, object state) => posted.Add(() => d(state));
+
+            public static void Load(Action load, Action cancel)
+            {
+                var context = new CancelledAtStart(cancel);
+                SynchronizationContext.SetSynchronizationContext(context);
+                try
+                {
+                    load();
+                }
+                finally
+                {
+                    SynchronizationContext.SetSynchronizationContext(null);
+                }
+                Assert.True(context.posted.TryTake(out var completed, 30000));
+                completed();
+            }
+        }
 
         [Fact]
         public void NewsTabListsTheServersNewsNewestFirst()
@@ -94,14 +132,31 @@ namespace NORVELOR.Tests
         }
 
         [Fact]
-        public void WithoutServerNewsTabAlertsAndRetryLoadsOnceTheServerAnswers()
+        public void TabLoadsCancelledBeforeTheirWorkBeginsEndQuietly()
+        {
+            MainActivity.Start();
+            var container = AppDIContainer.Instance.Container;
+            var news = new NewsPageViewModel(container);
+            var contact = new ContactPageViewModel(container);
+            var gasInfo = new GasInfoPageViewModel(container);
+
+            CancelledAtStart.Load(news.LoadNewsData, news.CancelLoadingData);
+            CancelledAtStart.Load(contact.LoadNewsData, contact.CancelLoadingData);
+            CancelledAtStart.Load(gasInfo.LoadNewsData, gasInfo.CancelLoadingData);
+        }
+
+        [Fact]
+        public void WithoutServerTariffAndNewsTabAlertAndRetryLoadsOnceTheServerAnswers()
         {
             portal.Stop();
-            string shown;
+            string shown, tariff;
             FormsPlatform.TextScreen screen;
             try
             {
                 screen = MainActivity.Start();
+                screen.Answer("OK");
+                screen.Menu();
+                tariff = screen.Tap(screen.Number("Tariff"));
                 screen.Answer("OK");
                 shown = screen.Tap(screen.Number("NEWS"));
             }
@@ -110,6 +165,8 @@ namespace NORVELOR.Tests
                 portal.Start();
             }
 
+            Assert.DoesNotContain("(busy...)", tariff);
+            Assert.Contains("** alert: Error\nUnable to load the tariff, please try again later", tariff);
             Assert.Contains("(Retry)", shown);
             Assert.Contains("** alert: Error\nUnable to load news, please try again later", shown);
             screen.Answer("OK");

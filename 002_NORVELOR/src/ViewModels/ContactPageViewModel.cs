@@ -86,6 +86,7 @@ namespace NORVELOR.ViewModels
                 // Skips the network call if cancellation was requested before the worker started.
                 if ((sender as BackgroundWorker).CancellationPending)
                 {
+                    e.Cancel = true;
                     return;
                 }
 
@@ -98,7 +99,7 @@ namespace NORVELOR.ViewModels
                 e.Result = (result, contacts);
                 // Cancellation is checked again after the call, so a result that arrives after
                 // CancelAsync is dropped in the completed handler.
-                e.Cancel = dataLoadingWorker.CancellationPending;
+                e.Cancel = (sender as BackgroundWorker).CancellationPending;
             };
 
             dataLoadingWorker.RunWorkerCompleted += (sender, e) =>

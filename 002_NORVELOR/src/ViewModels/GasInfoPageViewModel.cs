@@ -66,6 +66,7 @@ namespace NORVELOR.ViewModels
                 // Skips the network call if cancellation was requested before the worker started.
                 if ((sender as BackgroundWorker).CancellationPending)
                 {
+                    e.Cancel = true;
                     return;
                 }
 
@@ -78,7 +79,7 @@ namespace NORVELOR.ViewModels
                 e.Result = (result, faqs);
                 // Set after the call so a result that comes back after CancelAsync is discarded
                 // rather than shown.
-                e.Cancel = dataLoadingWorker.CancellationPending;
+                e.Cancel = (sender as BackgroundWorker).CancellationPending;
             };
 
             dataLoadingWorker.RunWorkerCompleted += (sender, e) =>

@@ -56,6 +56,7 @@ namespace NORVELOR.ViewModels
             {
                 if ((sender as BackgroundWorker).CancellationPending)
                 {
+                    e.Cancel = true;
                     return;
                 }
 
@@ -66,7 +67,7 @@ namespace NORVELOR.ViewModels
                 e.Result = (result, news);
                 // The cancel flag is read again after the fetch, so a cancel that arrives during
                 // the request still marks the run as Cancelled.
-                e.Cancel = dataLoadingWorker.CancellationPending;
+                e.Cancel = (sender as BackgroundWorker).CancellationPending;
             };
             dataLoadingWorker.RunWorkerCompleted += (sender, e) =>
             {

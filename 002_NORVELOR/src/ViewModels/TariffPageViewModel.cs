@@ -39,8 +39,7 @@ namespace NORVELOR.ViewModels
             IsLoadingIndicatorVisible = false;
             IsRetryButtonVisible = false;
 
-            // Started without being awaited, so any exception from the download is not seen by the
-            // constructor.
+            // Started without being awaited; a failed download is handled inside.
             LoadContentAsync();
         }
 
@@ -55,17 +54,26 @@ namespace NORVELOR.ViewModels
             {
                 const string fileName = "TariffCached";
 
-                using (var httpClient = new HttpClient())
+                try
                 {
-                    var stream = await Task.Run(() => httpClient.GetStreamAsync(PDFUrlString));
+                    using (var httpClient = new HttpClient())
+                    {
+                        var stream = await Task.Run(() => httpClient.GetStreamAsync(PDFUrlString));
 
-                    saveFilePath = await Task.Run(() => LocalFileProvider.SaveFileToDisk(stream, $"{fileName}.pdf"));
+                        saveFilePath = await Task.Run(() => LocalFileProvider.SaveFileToDisk(stream, $"{fileName}.pdf"));
+                    }
+                }
+                catch (Exception e)
+                {
+                    Log.Error(e, "Unable to download the tariff");
                 }
 
-                // An empty save path ends the load early without clearing the spinner or setting a
-                // source.
+                // A failed download leaves the save path empty, as a failed save does: the spinner
+                // is cleared and the error shown instead of a source.
                 if (string.IsNullOrWhiteSpace(saveFilePath))
                 {
+                    IsLoadingIndicatorVisible = false;
+                    await AlertPresenter.ShowAlert(new AlertParameters("Error", "Unable to load the tariff, please try again later", "OK"));
                     return;
                 }
 
