@@ -92,11 +92,15 @@ namespace NORVELOR.Tests
         }
 
         [Fact]
-        public void FormWithBadPhoneAndEmailIsRefused()
+        public void FormWithBadPhoneIsRefusedWithABadOrAGoodEmail()
         {
             var screen = Form("Jane Doe", "352", "jane@", "240 Oak Avenue", "34471");
             var shown = screen.Tap(screen.Number(Submit));
             Assert.Contains("** alert: Error\nPlease fill in the phone number or email field", shown);
+            Assert.DoesNotContain("LocationSelectorPage", screen.Answer("OK"));
+
+            screen.Type(5, "jane@example.com");
+            Assert.Contains("** alert: Error\nPlease fill in the phone number or email field", screen.Tap(screen.Number(Submit)));
             Assert.DoesNotContain("LocationSelectorPage", screen.Answer("OK"));
         }
 

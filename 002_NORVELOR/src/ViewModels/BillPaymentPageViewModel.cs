@@ -1087,7 +1087,7 @@ namespace NORVELOR.ViewModels
 
             IsLoadingIndicatorVisible = false;
 
-            if (result.IsError)
+            if (result.IsError || !result.Value)
             {
                 await AlertPresenter.ShowAlert(new AlertParameters("Error", $"Unable to delete payment method, please try again later"));
             }

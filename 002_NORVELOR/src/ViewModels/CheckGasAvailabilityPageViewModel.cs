@@ -214,8 +214,8 @@ namespace NORVELOR.ViewModels
                 phoneEntry.IsInvalid = true;
                 emailEntry.IsInvalid = true;
             }
-            /*IsNotValid if one of name is Empty, email & phone are empty or address, city, or zip are empty*/
-            var isNotValid = nameEntry.IsInvalid ||  (phoneEntry.IsInvalid && emailEntry.IsInvalid) || 
+            /*IsNotValid if one of name is Empty, email & phone are empty, either is malformed or address, city, or zip are empty*/
+            var isNotValid = nameEntry.IsInvalid ||  (phoneEntry.IsInvalid || emailEntry.IsInvalid) || 
                                                      addressEntry.IsInvalid || cityEntry.IsInvalid || zipEntry.IsInvalid;
 
             // Name is reported first, then contact, then the generic message; only one error is
@@ -224,7 +224,7 @@ namespace NORVELOR.ViewModels
             {
                 error = "Please fill in your name";
             }
-            else if (phoneEntry.IsInvalid && emailEntry.IsInvalid)
+            else if (phoneEntry.IsInvalid || emailEntry.IsInvalid)
             {
                 error = "Please fill in the phone number or email field";
             }

@@ -131,6 +131,7 @@ namespace NORVELOR.ViewModels
         public void CancelLoadingData()
         {
             dataLoadingWorker?.CancelAsync();
+            updateBillingStatusWorker?.CancelAsync();
         }
 
         /// <summary>
@@ -349,9 +350,8 @@ namespace NORVELOR.ViewModels
                 }
                 else
                 {
-                    // When the transport succeeds but the server refuses, UserErrorMessage is
-                    // shown rather than response.Message.
-                    AlertPresenter.ShowAlert(new AlertParameters("Error", "Unable to update e-billing status, please try again later (" + opResult.UserErrorMessage + ")", "OK"));
+                    // When the transport succeeds but the server refuses, its Message is shown.
+                    AlertPresenter.ShowAlert(new AlertParameters("Error", "Unable to update e-billing status, please try again later (" + (opResult.Success ? response.Message : opResult.UserErrorMessage) + ")", "OK"));
                 }
             };
             updateBillingStatusWorker.RunWorkerAsync();

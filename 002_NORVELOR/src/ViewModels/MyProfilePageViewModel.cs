@@ -307,13 +307,12 @@ namespace NORVELOR.ViewModels
                 var isSuccess = updateProfileService.UpdateProfileInfo(updateProfileModel, out NetworkServiceResult serviceResult);
                 Log.Info($"Updating result: {serviceResult}");
 
-                if (!serviceResult.Success)
+                // A delivered reply with a false flag fails too, with no error text of its own.
+                if (!serviceResult.Success || !isSuccess)
                 {
                     return Result<ValueWrapper<bool>, string>.Failure(serviceResult.UserErrorMessage);
                 }
 
-                // The returned flag is wrapped but not examined, so a completed call with a false
-                // flag still counts as success for the caller.
                 return Result<ValueWrapper<bool>, string>.Success(new ValueWrapper<bool>(isSuccess));
             });
 
