@@ -55,7 +55,7 @@ namespace NORVELOR.Tests
         public void AddressNearAGasMainIsGuaranteedAndYesStoresTheOrder()
         {
             var name = "Gas " + Guid.NewGuid().ToString("N")[..8];
-            var screen = Form(name, "3525550100", "", "240 Oak Avenue", "34471");
+            var screen = Form(name, "3525550100", "jane@example.com", "240 Oak Avenue", "34471");
             screen.Tap(screen.Number(Submit));
 
             Assert.Contains("240 Oak Avenue, Cedar Hills, Florida, 34471 (Score: 100) | [2] (Select)", Until(screen, "== LocationSelectorPage"));
@@ -65,8 +65,8 @@ namespace NORVELOR.Tests
             Assert.Contains(Submit, screen.Answer("OK"));
 
             var order = Assert.Single(portal.State.ServiceOrders, o => o.FullName == name);
-            Assert.Equal(("(352)555-0100", "240 Oak Avenue", "Florida", "residential", "Guaranteed"),
-                (order.PhoneNumber, order.Address, order.State, order.AddressType, order.Availability));
+            Assert.Equal(("(352)555-0100", "jane@example.com", "240 Oak Avenue", "Florida", "residential", "Guaranteed"),
+                (order.PhoneNumber, order.Email, order.Address, order.State, order.AddressType, order.Availability));
         }
 
         [Fact]

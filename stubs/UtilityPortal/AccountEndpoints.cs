@@ -517,6 +517,7 @@ namespace UtilityPortal
                 Created = PortalState.Now(),
                 FullName = Field("FullName"),
                 PhoneNumber = Field("PhoneNumber"),
+                Email = Field("Email"),
                 Address = Field("Address"),
                 City = Field("City"),
                 State = Field("State"),

@@ -270,6 +270,7 @@ namespace UtilityPortal
         public DateTime Created { get; set; }
         public string FullName { get; set; }
         public string PhoneNumber { get; set; }
+        public string Email { get; set; }
         public string Address { get; set; }
         public string City { get; set; }
         public string State { get; set; }

@@ -446,6 +446,7 @@ namespace NORVELOR.ViewModels
                 OrderRequestID = Guid.NewGuid().ToString(), // this will generate a uuid
                 FullName = nameEntry.Value,
                 PhoneNumber = phoneEntry.Value,
+                Email = emailEntry.Value,
                 Address = addressEntry.Value,
                 City = cityEntry.Value,
                 State = stateLabel.Value,

@@ -26,6 +26,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             {
                 FullName = parameters.FullName,
                 PhoneNumber = parameters.PhoneNumber,
+                Email = parameters.Email,
                 Address = parameters.Address,
                 City = parameters.City,
                 State = parameters.State,
@@ -125,6 +126,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             public string OrderRequestID { get; set; }
             public string FullName { get; set; }
             public string PhoneNumber { get; set; }
+            public string Email { get; set; }
             public string Address { get; set; }
             public string City { get; set; }
             public string State { get; set; }
