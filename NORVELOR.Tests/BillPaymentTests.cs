@@ -139,7 +139,7 @@ namespace NORVELOR.Tests
         {
             var screen = LogIn();
             var scan = Open(screen, "New Credit Card", "1");
-            Environment.SetEnvironmentVariable("NORVELOR_CAMERA", Path.Combine(AppContext.BaseDirectory, "camera", "card-luhn-fail.pbm"));
+            Environment.SetEnvironmentVariable(StandIns.Camera.Setting, Path.Combine(AppContext.BaseDirectory, "camera", "card-luhn-fail.pbm"));
             string failed;
             try
             {
@@ -147,7 +147,7 @@ namespace NORVELOR.Tests
             }
             finally
             {
-                Environment.SetEnvironmentVariable("NORVELOR_CAMERA", null);
+                Environment.SetEnvironmentVariable(StandIns.Camera.Setting, null);
             }
             var shown = screen.Tap(scan);
 

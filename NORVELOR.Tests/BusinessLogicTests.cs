@@ -7,19 +7,19 @@ using Xunit;
 namespace NORVELOR.Tests
 {
     /// <summary>
-    /// 003's own rules that every network call and the session rest on.
+    /// The business logic's own rules that every network call and the session rest on.
     /// </summary>
     public class BusinessLogicTests
     {
         /// <summary>
-        /// Answers each request with the status its path names, e.g. /404.
+        /// The response to one request to a listener on a free loopback port that answers it with this status.
         /// </summary>
         private static HttpWebResponse ResponseWithStatus(int status)
         {
-            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-            port.Stop();
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
             using var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();

@@ -7,7 +7,7 @@ using Xunit;
 namespace NORVELOR.Tests
 {
     /// <summary>
-    /// The card-scan library (001) through its binding, on frames of the camera stand-in's sample images.
+    /// The card-scan library through its binding (CardscanBase), on frames of the camera stand-in's sample images.
     /// </summary>
     public class CardscanTests
     {

@@ -109,14 +109,14 @@ namespace NORVELOR.Tests
         {
             var screen = Form("", "", "", "", "");
             string shown;
-            Environment.SetEnvironmentVariable("NORVELOR_LOCATION", "29.1808,-82.1365");
+            Environment.SetEnvironmentVariable(Xamarin.Essentials.Geolocation.LocationVariableName, "29.1808,-82.1365");
             try
             {
                 shown = screen.Tap(screen.Number("Use my current location"));
             }
             finally
             {
-                Environment.SetEnvironmentVariable("NORVELOR_LOCATION", null);
+                Environment.SetEnvironmentVariable(Xamarin.Essentials.Geolocation.LocationVariableName, null);
             }
             Assert.Contains("Address* | [6] entry : \"240 Oak Avenue\"\nCity* | [7] entry : \"Cedar Hills\"\nState | Florida\nZip* | [8] entry : \"34471\"", shown);
 

@@ -5,7 +5,7 @@ using Xunit;
 namespace NORVELOR.Tests
 {
     /// <summary>
-    /// Log in, log out and the kept session (job 5), through the head's own start and the text screen.
+    /// Log in, log out and the kept session, through the head's own start and the text screen.
     /// </summary>
     [Collection("portal")]
     public class LoginTests

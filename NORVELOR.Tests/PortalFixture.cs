@@ -1,5 +1,6 @@
 using FormsPlatform;
 using Microsoft.AspNetCore.Builder;
+using NORVELOR.BusinessLogic.SettingsAccess;
 using NORVELOR.Host;
 using UtilityPortal;
 using Xunit;
@@ -38,7 +39,7 @@ namespace NORVELOR.Tests
         {
             app = Portal.Start("http://127.0.0.1:0", State);
             BaseUrl = new Uri(app.Urls.First()).GetLeftPart(UriPartial.Authority);
-            Environment.SetEnvironmentVariable("NORVELOR_SERVER", BaseUrl);
+            Environment.SetEnvironmentVariable(ServerSetting.VariableName, BaseUrl);
         }
 
         public bool IsRunning => app != null;
@@ -62,7 +63,7 @@ namespace NORVELOR.Tests
         public void Start()
         {
             app ??= Portal.Start(BaseUrl, State);
-            Environment.SetEnvironmentVariable("NORVELOR_SERVER", BaseUrl);
+            Environment.SetEnvironmentVariable(ServerSetting.VariableName, BaseUrl);
         }
 
         public void Dispose()

@@ -5,14 +5,15 @@ using NORVELOR.BusinessLogic.NetworkModels;
 using NORVELOR.BusinessLogic.NetworkServices;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
 using NORVELOR.BusinessLogic.NetworkServices.Requests;
+using NORVELOR.BusinessLogic.SettingsAccess;
 using Xunit;
 
 namespace NORVELOR.Tests
 {
     /// <summary>
-    /// 003's network services, built as AppDIContainer registers them, against the replacement portal: what each job
-    /// sends is understood and what the server answers reads back. The payments go to jdoe, the profile change to
-    /// asmith.
+    /// The business logic's network services, built as AppDIContainer registers them, against the replacement portal:
+    /// what each service sends is understood and what the server answers reads back. The payments go to jdoe, the
+    /// profile change to asmith.
     /// </summary>
     [Collection("portal")]
     public class PortalTests
@@ -67,10 +68,10 @@ namespace NORVELOR.Tests
         /// </summary>
         private static HttpListener Replying(Func<string> body)
         {
-            var port = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            var prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-            port.Stop();
+            var probe = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var prefix = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
             var listener = new HttpListener();
             listener.Prefixes.Add(prefix);
             listener.Start();
@@ -264,7 +265,7 @@ namespace NORVELOR.Tests
         {
             var body = "";
             using var server = Replying(() => body);
-            Environment.SetEnvironmentVariable("NORVELOR_SERVER", server.Prefixes.Single());
+            Environment.SetEnvironmentVariable(ServerSetting.VariableName, server.Prefixes.Single());
             try
             {
                 var noData = new[] { "", "{}", "{\"Data\":null}" };

@@ -4,7 +4,7 @@ using Xunit;
 namespace NORVELOR.Tests
 {
     /// <summary>
-    /// The start job through the head's own setup: the side menu and the home screen with the tip of the day.
+    /// The start through the head's own setup: the side menu and the home screen with the tip of the day.
     /// </summary>
     [Collection("portal")]
     public class StartTests

@@ -74,7 +74,7 @@ namespace UtilityPortal
 
         private static void MapFiles(WebApplication app, PortalState state)
         {
-            // F1: the statement file named by GetBillingStatmentPDF, rendered from the ledger.
+            // The statement file named by GetBillingStatmentPDF, rendered from the ledger.
             app.MapGet("/Statements/{name}", (string name) =>
             {
                 lock (state)
@@ -99,7 +99,7 @@ namespace UtilityPortal
                 }
             });
 
-            // F2: a rebate receipt image (the files uploaded with the rebate applications).
+            // A rebate receipt image (the files uploaded with the rebate applications).
             app.MapGet("/RebateImages/{name}", (string name) =>
             {
                 var path = Path.Combine(AppContext.BaseDirectory, "RebateImages", Path.GetFileName(name));
