@@ -141,8 +141,8 @@ namespace NORVELOR.Tests
             var gasInfo = new GasInfoPageViewModel(container);
 
             CancelledAtStart.Load(news.LoadNewsData, news.CancelLoadingData);
-            CancelledAtStart.Load(contact.LoadNewsData, contact.CancelLoadingData);
-            CancelledAtStart.Load(gasInfo.LoadNewsData, gasInfo.CancelLoadingData);
+            CancelledAtStart.Load(contact.LoadData, contact.CancelLoadingData);
+            CancelledAtStart.Load(gasInfo.LoadData, gasInfo.CancelLoadingData);
         }
 
         [Fact]

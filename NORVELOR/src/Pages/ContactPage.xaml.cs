@@ -41,7 +41,7 @@ namespace NORVELOR.Pages
         /// </summary>
         public void DidAppear()
         {
-            ViewModel.LoadNewsData();
+            ViewModel.LoadData();
         }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace NORVELOR.Pages
             // Cancels first so a load still in progress is stopped before the new one starts,
             // leaving only one load running at a time.
             ViewModel.CancelLoadingData();
-            ViewModel.LoadNewsData();
+            ViewModel.LoadData();
         }
 
         public void Dispose()

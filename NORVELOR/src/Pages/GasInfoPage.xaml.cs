@@ -28,7 +28,7 @@ namespace NORVELOR.Pages
 
         public void DidAppear()
         {
-            ViewModel.LoadNewsData();
+            ViewModel.LoadData();
         }
 
         public void WillDisappear() => ViewModel.CancelLoadingData();
@@ -39,7 +39,7 @@ namespace NORVELOR.Pages
         {
             // Cancels any load still running before starting a new one.
             ViewModel.CancelLoadingData();
-            ViewModel.LoadNewsData(); 
+            ViewModel.LoadData(); 
         }
 
         public void Dispose() => ViewModel.Dispose();

@@ -57,7 +57,7 @@ namespace NORVELOR.Pages
 
         /// <summary>
         /// Rebuilds a fresh list on every call rather than editing the old one. Logged in gives
-        /// nine rows: Home, five account rows, three public rows, Logout; logged out gives five:
+        /// ten rows: Home, five account rows, three public rows, Logout; logged out gives five:
         /// Home, Login, three public rows.
         /// </summary>
         public void UpdateListOfItems(bool isLoggedIn = false)

@@ -193,7 +193,7 @@ namespace NORVELOR.Pages
                 // overwrites this, and dismissing it returns to the first modal.
                 ModalParentPage = currentPage.PresentedPage;
 
-                ((RootPage as HomePage) as HomePage).ShowCustomPage(page, false);
+                (RootPage as HomePage).ShowCustomPage(page, false);
             }
         }
 
@@ -209,7 +209,7 @@ namespace NORVELOR.Pages
             }
             else if (ModalParentPage != null)
             {
-                ((RootPage as HomePage) as HomePage).ShowCustomPage(ModalParentPage, false);
+                (RootPage as HomePage).ShowCustomPage(ModalParentPage, false);
             }
         }
 

@@ -543,7 +543,6 @@ namespace NORVELOR.ViewModels
             for (var month = 1; month <= 12; month++)
             {
                 var date = new DateTime(2000, month, 1);
-                var dateCulture = new CultureInfo("en-US");
 
                 months.Add($"{month:00} - {date.ToString("MMMM")}");
             }
@@ -638,12 +637,12 @@ namespace NORVELOR.ViewModels
             // 1. Validate input data
             if (!ValidatePaymentDetails(out string errorMessage))
             {
-                await AlertPresenter.ShowAlert(new AlertParameters("Error", $"{errorMessage}"));
+                await AlertPresenter.ShowAlert(new AlertParameters("Error", errorMessage));
                 return;
             }
 
 
-            // 2. Optionally save payment method
+            // 2. Ask whether to save payment method
             var savePaymentMethod = false;
             // Saved profiles are never offered for saving. With the switch off, the user is asked
             // once, and the alert callback sets the flag.
@@ -676,8 +675,7 @@ namespace NORVELOR.ViewModels
             {
                 // A failed save is only logged; the payment has already gone through and the flow
                 // continues.
-                var saved = await SavePaymentMethod();
-                if (saved)
+                if (await SavePaymentMethod())
                 {
                     Log.Info("Payment method saved successfully");
                 }
@@ -687,16 +685,16 @@ namespace NORVELOR.ViewModels
                 }
             }
 
-            // 5. Show poll
-            var pollPage = new BillPaymentSurveyPage(AlertPresenter, paymentResult.Value);
+            // 5. Show survey
+            var surveyPage = new BillPaymentSurveyPage(AlertPresenter, paymentResult.Value);
             // PaymentSuccessEvent fires only after the survey page is closed, not when the payment
             // returns.
-            pollPage.ViewModel.CloseClickedEvent += async (sender, e) =>
+            surveyPage.ViewModel.CloseClickedEvent += async (sender, e) =>
             {
                 await PagePresenter.DismissModalPage(true);
                 PaymentSuccessEvent?.Invoke(this, null);
             };
-            PagePresenter.PresentModalPage(pollPage, true);
+            PagePresenter.PresentModalPage(surveyPage, true);
 
         }
 
@@ -735,18 +733,18 @@ namespace NORVELOR.ViewModels
             cityVM.IsInvalid = string.IsNullOrWhiteSpace(cityVM.Value);
             zipVM.IsInvalid = !AddressValidator.IsZipCodeValid(zipVM.Value);
 
-            var firstSectionValid = !firstNameVM.IsInvalid && !lastNameVM.IsInvalid &&
-                                    !addressVM.IsInvalid && !cityVM.IsInvalid && !zipVM.IsInvalid;
+            var billingAddressValid = !firstNameVM.IsInvalid && !lastNameVM.IsInvalid &&
+                                      !addressVM.IsInvalid && !cityVM.IsInvalid && !zipVM.IsInvalid;
 
 
             // 3. Validate payment method data
-            var secondSectionValid = true;
+            var paymentMethodValid = true;
 
             paymentMethodVM.IsInvalid = false;
 
             if (selectedPaymentMethod == null || selectedPaymentMethod.Type == PaymentMethodType.Unselected)
             {
-                secondSectionValid = false;
+                paymentMethodValid = false;
                 paymentMethodVM.IsInvalid = true;
             }
             else
@@ -763,20 +761,20 @@ namespace NORVELOR.ViewModels
                             // checked, and only the expiry can fail this section.
                             if (cardType != null)
                             {
-                                cardNumberVM.IsInvalid = !CreditCardValidator.IsCardNumberValid(cardType ?? 0, cardNumberVM.Value);
-                                cardCodeVM.IsInvalid = !CreditCardValidator.IsCVVCodeValid(cardType ?? 0, cardCodeVM.Value);
+                                cardNumberVM.IsInvalid = !CreditCardValidator.IsCardNumberValid(cardType.Value, cardNumberVM.Value);
+                                cardCodeVM.IsInvalid = !CreditCardValidator.IsCVVCodeValid(cardType.Value, cardCodeVM.Value);
 
-                                secondSectionValid = !cardNumberVM.IsInvalid && !cardCodeVM.IsInvalid;
+                                paymentMethodValid = !cardNumberVM.IsInvalid && !cardCodeVM.IsInvalid;
                             }
 
 
                             // Index 0 is the placeholder, so this rejects only an unchosen month
                             // or year.
                             cardExpirationMonthVM.IsInvalid = cardExpirationMonthVM.Items.IndexOf(cardExpirationMonthVM.SelectedItem) == 0;
-                            secondSectionValid = secondSectionValid && !cardExpirationMonthVM.IsInvalid;
+                            paymentMethodValid = paymentMethodValid && !cardExpirationMonthVM.IsInvalid;
 
                             cardExpirationYearVM.IsInvalid = cardExpirationYearVM.Items.IndexOf(cardExpirationYearVM.SelectedItem) == 0;
-                            secondSectionValid = secondSectionValid && !cardExpirationYearVM.IsInvalid;
+                            paymentMethodValid = paymentMethodValid && !cardExpirationYearVM.IsInvalid;
                         }
                         break;
 
@@ -787,7 +785,7 @@ namespace NORVELOR.ViewModels
                             bankNameVM.IsInvalid = string.IsNullOrWhiteSpace(bankNameVM.Value);
                             bankNameInAccountVM.IsInvalid = string.IsNullOrWhiteSpace(bankNameInAccountVM.Value);
 
-                            secondSectionValid = !bankRoutingNumberVM.IsInvalid &&
+                            paymentMethodValid = !bankRoutingNumberVM.IsInvalid &&
                                                  !bankAccountNumberVM.IsInvalid &&
                                                  !bankNameVM.IsInvalid &&
                                                  !bankNameInAccountVM.IsInvalid;
@@ -796,7 +794,7 @@ namespace NORVELOR.ViewModels
                 }
             }
 
-            return isValid && firstSectionValid && secondSectionValid;
+            return isValid && billingAddressValid && paymentMethodValid;
         }
 
         private async Task<Result<string, string>> ProcessPaymentAsync()
@@ -828,7 +826,7 @@ namespace NORVELOR.ViewModels
             }
             else if (selectedPaymentMethod.Type == PaymentMethodType.CreditCard || selectedPaymentMethod.Type == PaymentMethodType.BankAccount)
             {
-                return await ProcessPaymentWithNewPresetAsync(payAmount);
+                return await ProcessPaymentWithNewPaymentMethodAsync(payAmount);
             }
             else if (selectedPaymentMethod.Profile != null)
             {
@@ -1014,7 +1012,7 @@ namespace NORVELOR.ViewModels
             }
         }
 
-        private async Task<Result<string, string>> ProcessPaymentWithNewPresetAsync(decimal payAmount)
+        private async Task<Result<string, string>> ProcessPaymentWithNewPaymentMethodAsync(decimal payAmount)
         {
             if (AccountInfo == null)
                 return Result<string, string>.Failure("account info is null");
@@ -1060,7 +1058,7 @@ namespace NORVELOR.ViewModels
         /// On success the selection is reset before reloading. Otherwise the deleted profile would
         /// stay selected while the reload runs.
         /// </summary>
-        private async Task ProcessDeletePaymentMethodButtonClick(string paymentProfileId, string paymentId)
+        private async Task ProcessDeletePaymentMethodButtonClick(string paymentProfileId, string profileId)
         {
             if (AccountInfo == null)
                 return;
@@ -1072,7 +1070,7 @@ namespace NORVELOR.ViewModels
                 Log.Info("Deleting payment method...");
                 // The location passed here comes from userService, whereas the payment calls use
                 // the location picked on the page (SelectedLocation).
-                var apiResult = deletePaymentProfileService.DeletePaymentProfile(userService.Token, userService.Username, userService.AccountNo, userService.LocationId, paymentProfileId, paymentId, out var serviceResult);
+                var apiResult = deletePaymentProfileService.DeletePaymentProfile(userService.Token, userService.Username, userService.AccountNo, userService.LocationId, paymentProfileId, profileId, out var serviceResult);
                 Log.Info($"Delete result: {serviceResult}");
                 if (!serviceResult.Success)
                 {

@@ -1,3 +1,4 @@
+using DryIoc;
 using NORVELOR.BusinessLogic.NetworkServices;
 using NORVELOR.BusinessLogic.NetworkServices.Interfaces;
 using NORVELOR.BusinessLogic.Services;
@@ -60,8 +61,8 @@ namespace NORVELOR.ViewModels
         /// </summary>
         public BillPaymentSurveyPageViewModel(DryIoc.IContainer diContainer, string transactionMessage)
         {
-            sendPaymentSurveyService = DryIoc.Resolver.Resolve<ISendPaymentSurveyService>(diContainer);
-            userService = DryIoc.Resolver.Resolve<IUserService>(diContainer);
+            sendPaymentSurveyService = diContainer.Resolve<ISendPaymentSurveyService>();
+            userService = diContainer.Resolve<IUserService>();
 
             IsLoadingIndicatorVisible = false;
 
@@ -93,7 +94,7 @@ namespace NORVELOR.ViewModels
 
             // The survey call is synchronous and returns its status through an out parameter, so
             // it runs on a worker thread to keep the UI responsive.
-            var survey = await Task.Run(() =>
+            var result = await Task.Run(() =>
             {
                 Log.Info("Sending survey data...");
                 var parameters = new SendPaymentSurveyService.Parameters
@@ -103,7 +104,7 @@ namespace NORVELOR.ViewModels
                     accountNo = userService.AccountNo,
                     userMessage = SurveyText
                 };
-                var result = sendPaymentSurveyService.SendPaymentSurvey(parameters, out NetworkServiceResult serviceResult);
+                var apiResult = sendPaymentSurveyService.SendPaymentSurvey(parameters, out NetworkServiceResult serviceResult);
                 Log.Info($"Survey result: {serviceResult}");
                 // The user-facing error text from the network result is carried as the failure
                 // value so it can be shown in the alert below.
@@ -113,23 +114,23 @@ namespace NORVELOR.ViewModels
                 }
                 else
                 {
-                    return NORVELOR.BusinessLogic.Helpers.Result<string, string>.Success(result);
+                    return NORVELOR.BusinessLogic.Helpers.Result<string, string>.Success(apiResult);
                 }
             });
 
             // Hidden before either alert so the indicator never stays on, whatever the outcome.
             IsLoadingIndicatorVisible = false;
 
-            if (survey.IsSuccess)
+            if (result.IsSuccess)
             {
                 // The page is closed only after the user dismisses the success alert; on failure
                 // it stays open so the survey can be resent.
-                await AlertPresenter.ShowAlert(new AlertParameters("Success", survey.Value, "OK"));
+                await AlertPresenter.ShowAlert(new AlertParameters("Success", result.Value, "OK"));
                 CloseClickedEvent?.Invoke(this, null);
             }
             else
             {
-                await AlertPresenter.ShowAlert(new AlertParameters("Error", $"Unable to send survey, please try again ({survey.Error})", "OK"));
+                await AlertPresenter.ShowAlert(new AlertParameters("Error", $"Unable to send survey, please try again ({result.Error})", "OK"));
             }
         }
 

@@ -143,7 +143,7 @@ namespace NORVELOR.ViewModels
                 if ((sender as BackgroundWorker).CancellationPending)
                     return;
                 
-                var (loadingResult, billingHistory) = (ValueTuple<NetworkServiceResult, IList<BillingHistoryRecordNetworkModel>>)e.Result;
+                var (loadingResult, billingHistory) = ((NetworkServiceResult, IList<BillingHistoryRecordNetworkModel>))e.Result;
 
                 IsLoadingIndicatorVisible = false;
                 
@@ -271,7 +271,7 @@ namespace NORVELOR.ViewModels
                 if ((sender as BackgroundWorker).CancellationPending)
                     return;
                 
-                var (loadingResult, accountInfo) = (ValueTuple<NetworkServiceResult, AccountInfoNetworkModel>)e.Result;
+                var (loadingResult, accountInfo) = ((NetworkServiceResult, AccountInfoNetworkModel))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 
@@ -326,7 +326,7 @@ namespace NORVELOR.ViewModels
                 if ((sender as BackgroundWorker).CancellationPending)
                     return;
                 
-                var (loadingResult, pdfStatementLink) = (ValueTuple<NetworkServiceResult, Uri>)e.Result;
+                var (loadingResult, pdfStatementLink) = ((NetworkServiceResult, Uri))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 

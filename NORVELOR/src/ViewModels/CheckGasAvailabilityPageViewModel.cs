@@ -1,3 +1,4 @@
+using DryIoc;
 using NORVELOR.BusinessLogic.Helpers;
 using NORVELOR.BusinessLogic.Models;
 using NORVELOR.BusinessLogic.NetworkModels;
@@ -61,8 +62,8 @@ namespace NORVELOR.ViewModels
 
         public CheckGasAvailabilityPageViewModel(DryIoc.IContainer diContainer)
         {
-            checkGasAvailabilityService = DryIoc.Resolver.Resolve<ICheckGasAvailabilityService>(diContainer);
-            locationService = DryIoc.Resolver.Resolve<ILocationService>(diContainer);
+            checkGasAvailabilityService = diContainer.Resolve<ICheckGasAvailabilityService>();
+            locationService = diContainer.Resolve<ILocationService>();
 
             IsContentVisible = true;
             IsLoadingIndicatorVisible = false;
@@ -209,7 +210,7 @@ namespace NORVELOR.ViewModels
 
             // At least one contact method is required; with both empty, both cells are flagged so
             // the user sees either will do.
-            if (phoneIsEmpty & emailIsEmpty) //if both phone and email are empty, mark as invalid both
+            if (phoneIsEmpty && emailIsEmpty) //if both phone and email are empty, mark as invalid both
             {
                 phoneEntry.IsInvalid = true;
                 emailEntry.IsInvalid = true;
@@ -250,7 +251,7 @@ namespace NORVELOR.ViewModels
             {
                 // Coordinates.Empty is kept when no location is obtained, and IsNotEmpty is the
                 // only success test.
-                location = await locationService.GetLocationAsync(5);
+                location = await locationService.GetLocationAsync(LocationService.DefaultLocatorTimeout);
                 if (location.IsNotEmpty)
                 {
                     success = true;
@@ -460,15 +461,15 @@ namespace NORVELOR.ViewModels
                                                          GenerateServiceOrderRequest.AddressType.residential :
                                                          GenerateServiceOrderRequest.AddressType.commercial
             };
-            var resultNSR = await checkGasAvailabilityService.GenerateServiceOrderRequest(parameters);
-            if (resultNSR.IsSuccess)
+            var orderResult = await checkGasAvailabilityService.GenerateServiceOrderRequest(parameters);
+            if (orderResult.IsSuccess)
             {
                 await DisplayAlert("Success", "Thank you! A Marketing representative has been notified of your request and will contact you soon. You can also contact us at 555 010 0199 for further details.");
                 return ResultNoError<bool>.Success(true);
             }
             else
             {
-                await DisplayAlert("Error", $"Error sending the request, please try again later ({resultNSR.Error?.UserErrorMessage})");
+                await DisplayAlert("Error", $"Error sending the request, please try again later ({orderResult.Error?.UserErrorMessage})");
                 return ResultNoError<bool>.Failure();
             }
         }

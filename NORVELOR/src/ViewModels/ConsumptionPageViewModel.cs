@@ -135,7 +135,7 @@ namespace NORVELOR.ViewModels
         /// </summary>
         private async Task<Result<Result, string>> LoadConsumptionData(int locationID)
         {
-            var loadingResult = await Task.Run(() =>
+            return await Task.Run(() =>
                 {
                     Log.Info("Loading consumption data...");
 
@@ -157,8 +157,6 @@ namespace NORVELOR.ViewModels
 
                     return Result<Result, string>.Success(consumptionData);
                 });
-
-            return loadingResult;
         }
 
         /// <summary>
@@ -166,7 +164,7 @@ namespace NORVELOR.ViewModels
         /// </summary>
         private ObservableCollection<GroupHeaderCellViewModel> ListGroupsViewModelsForConsumptionData(Result data)
         {
-            var groupHeadersCell = new ObservableCollection<GroupHeaderCellViewModel>();
+            var groups = new ObservableCollection<GroupHeaderCellViewModel>();
 
             var consumptionHeader = new GroupHeaderCellViewModel(header: "Consumption");
 
@@ -178,17 +176,17 @@ namespace NORVELOR.ViewModels
                 // against a maximum of 90 gives 0.5.
                 var consumptionViewCellViewModel = new ConsumptionViewCellViewModel
                 {
-                    HeaderText1 = $"{item.TranDate} -",
-                    HeaderText2 = $"{item.ConsumptionData} therm(s)",
+                    DateText = $"{item.TranDate} -",
+                    ConsumptionText = $"{item.ConsumptionData} therm(s)",
                     ConsumptionLineWidth = item.ConsumptionData / data.MaxScaleValue
                 };
 
                 consumptionHeader.Add(consumptionViewCellViewModel);
             }
 
-            groupHeadersCell.Add(consumptionHeader);
+            groups.Add(consumptionHeader);
 
-            return groupHeadersCell;
+            return groups;
         }
     }
 }

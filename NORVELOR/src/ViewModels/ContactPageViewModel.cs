@@ -68,7 +68,7 @@ namespace NORVELOR.ViewModels
             contactsNetworkService = diContainer.Resolve<IContactsNetworkService>();
         }
 
-        public void LoadNewsData()
+        public void LoadData()
         {
             IsContentVisible = false;
             IsLoadingIndicatorVisible = true;
@@ -111,7 +111,7 @@ namespace NORVELOR.ViewModels
                     return;
                 }
 
-                (NetworkServiceResult result, IList<ContactNetworkModel> contactNetworkModels) = (ValueTuple<NetworkServiceResult, IList<ContactNetworkModel>>)e.Result;
+                (NetworkServiceResult result, IList<ContactNetworkModel> contactNetworkModels) = ((NetworkServiceResult, IList<ContactNetworkModel>))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 
@@ -159,7 +159,7 @@ namespace NORVELOR.ViewModels
         public void ItemTapped(Object sender, ItemTappedEventArgs e)
         {
             // Only expandable rows toggle; a tap on any other row does nothing.
-            if (!(e.Item is ExpandableCellViewModel expandedItem))
+            if (!(e.Item is ExpandableCellViewModel tappedItem))
             {
                 return;
             }
@@ -168,18 +168,18 @@ namespace NORVELOR.ViewModels
 
             var collection = new ObservableCollection<GroupHeaderCellViewModel>();
 
-            var collapsed = expandedItem.Copy();
-            collapsed.IsContentVisible = !collapsed.IsContentVisible;
+            var toggledItem = tappedItem.Copy();
+            toggledItem.IsContentVisible = !toggledItem.IsContentVisible;
 
             foreach (var group in GroupHeaderCellViewModels)
             {
                 // IndexOf finds the tapped row by equality; if the row sits in no group, every
                 // group is re-added unchanged.
-                var idx = group.IndexOf(expandedItem);
+                var idx = group.IndexOf(tappedItem);
 
                 if (idx != -1)
                 {
-                    group[idx] = collapsed;
+                    group[idx] = toggledItem;
                 }
                 collection.Add(group);
             }

@@ -50,7 +50,7 @@ namespace NORVELOR.ViewModels
             faqsNetworkService = diContainer.Resolve<IFAQsNetworkService>();
         }
 
-        public void LoadNewsData()
+        public void LoadData()
         {
             IsContentVisible = false;
             IsLoadingIndicatorVisible = true;
@@ -89,7 +89,7 @@ namespace NORVELOR.ViewModels
                     return;
                 }
 
-                (NetworkServiceResult result, IList<FAQNetworkModel> faqs) = (ValueTuple<NetworkServiceResult, IList<FAQNetworkModel>>)e.Result;
+                (NetworkServiceResult result, IList<FAQNetworkModel> faqs) = ((NetworkServiceResult, IList<FAQNetworkModel>))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 
@@ -147,7 +147,7 @@ namespace NORVELOR.ViewModels
         /// </summary>
         public void ItemTapped(Object sender, ItemTappedEventArgs e)
         {
-            if (!(e.Item is ExpandableCellViewModel expandedItem))
+            if (!(e.Item is ExpandableCellViewModel tappedItem))
             {
                 return;
             }
@@ -156,16 +156,16 @@ namespace NORVELOR.ViewModels
 
             var collection = new ObservableCollection<GroupHeaderCellViewModel>();
 
-            var collapsed = expandedItem.Copy();
-            collapsed.IsContentVisible = !collapsed.IsContentVisible;
+            var toggledItem = tappedItem.Copy();
+            toggledItem.IsContentVisible = !toggledItem.IsContentVisible;
 
             foreach (var group in GroupHeaderCellViewModels)
             {
-                var idx = group.IndexOf(expandedItem);
+                var idx = group.IndexOf(tappedItem);
 
                 if (idx != -1)
                 {
-                    group[idx] = collapsed;
+                    group[idx] = toggledItem;
                 }
                 collection.Add(group);
             }

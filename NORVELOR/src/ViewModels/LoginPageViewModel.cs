@@ -143,7 +143,7 @@ namespace NORVELOR.ViewModels
 
                 // The cast must match the tuple built in DoWork exactly. If DoWork returns early,
                 // e.Result is null and the cast throws.
-                var (result, authReply) = (ValueTuple<NetworkServiceResult, AuthLoginResult>)e.Result;
+                var (result, authReply) = ((NetworkServiceResult, AuthLoginResult))e.Result;
                 // The button and progress state are reset before the outcome is checked, so they
                 // are restored on failure as well as on success.
                 IsLoginAvailable = true;

@@ -301,7 +301,7 @@ namespace NORVELOR.ViewModels
                 stateId = USAStates.IndexOfState(stateVM.SelectedItem)
             };
 
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 Log.Info($"Updating profile info...");
                 var isSuccess = updateProfileService.UpdateProfileInfo(updateProfileModel, out NetworkServiceResult serviceResult);
@@ -315,8 +315,6 @@ namespace NORVELOR.ViewModels
 
                 return Result<ValueWrapper<bool>, string>.Success(new ValueWrapper<bool>(isSuccess));
             });
-
-            return result;
         }
 
         /// <summary>
@@ -336,7 +334,7 @@ namespace NORVELOR.ViewModels
                 clientType = ClientTypeComposer.CurrentUserAgent()
             };
 
-            var result = await Task.Run(() =>
+            return await Task.Run(() =>
             {
                 Log.Info($"Updating eBilling status...");
                 var model = setEBillStatusService.UpdateEBillStatus(setEBillStatusModel, out NetworkServiceResult serviceResult);
@@ -351,8 +349,6 @@ namespace NORVELOR.ViewModels
 
                 return Result<ValueWrapper<bool>, string>.Success(new ValueWrapper<bool>(true));
             });
-
-            return result;
         }
     }
 }

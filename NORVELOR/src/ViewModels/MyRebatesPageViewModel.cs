@@ -108,7 +108,7 @@ namespace NORVELOR.ViewModels
                     return;
                 }
 
-                var (result, rebates) = (ValueTuple<NetworkServiceResult, IList<RebateNetworkModel>>)e.Result;
+                var (result, rebates) = ((NetworkServiceResult, IList<RebateNetworkModel>))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 

@@ -26,17 +26,17 @@ namespace NORVELOR.ViewModels
         private readonly INewsNetworkService newsNetworkService;
         private BackgroundWorker dataLoadingWorker;
         private WeakReference alertPresenter;
-        private ObservableCollection<NewsItemViewModel> tabsSource = new ObservableCollection<NewsItemViewModel>();
+        private ObservableCollection<NewsItemViewModel> newsItems = new ObservableCollection<NewsItemViewModel>();
 
         public IAlertPresenter AlertPresenter
         {
             get => (IAlertPresenter)alertPresenter.Target;
             set => alertPresenter = new WeakReference(value);
         }
-        public ObservableCollection<NewsItemViewModel> TabsSource
+        public ObservableCollection<NewsItemViewModel> NewsItems
         {
-            get => tabsSource;
-            set => SetProperty(ref tabsSource, value);
+            get => newsItems;
+            set => SetProperty(ref newsItems, value);
         }
 
         public NewsPageViewModel(IContainer diContainer)
@@ -80,7 +80,7 @@ namespace NORVELOR.ViewModels
 
                 // Unpacks the tuple in the same order DoWork stored it: result first, then the
                 // list.
-                var (result, news) = (ValueTuple<NetworkServiceResult, IList<NewsNetworkModel>>)e.Result;
+                var (result, news) = ((NetworkServiceResult, IList<NewsNetworkModel>))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 
@@ -94,7 +94,7 @@ namespace NORVELOR.ViewModels
                     Device.BeginInvokeOnMainThread(() =>
                     {
                         // hard limit of 20 news
-                        this.TabsSource = new ObservableCollection<NewsItemViewModel>(
+                        this.NewsItems = new ObservableCollection<NewsItemViewModel>(
                             news.Take(20).Select(model => new NewsItemViewModel(model, transformer)).ToList()
                         );
                     });
@@ -103,7 +103,7 @@ namespace NORVELOR.ViewModels
                 {
                     IsContentVisible = false;
                     IsRetryButtonVisible = true;
-                    this.TabsSource = new ObservableCollection<NewsItemViewModel>();
+                    this.NewsItems = new ObservableCollection<NewsItemViewModel>();
 
                     Device.BeginInvokeOnMainThread(() =>
                     {
@@ -125,7 +125,7 @@ namespace NORVELOR.ViewModels
         public void Dispose()
         {
             this.CancelLoadingData();
-            this.TabsSource = new ObservableCollection<NewsItemViewModel>();
+            this.NewsItems = new ObservableCollection<NewsItemViewModel>();
             this.IsContentVisible = false;
             this.IsRetryButtonVisible = false;
             this.IsLoadingIndicatorVisible = false;

@@ -77,7 +77,7 @@ namespace NORVELOR.ViewModels
 
                 // The tuple type must match what DoWork stored, which is the result followed by
                 // the tip model.
-                var (result, tipOfTheDay) = (ValueTuple<NetworkServiceResult, TipNetworkModel>)e.Result;
+                var (result, tipOfTheDay) = ((NetworkServiceResult, TipNetworkModel))e.Result;
 
                 IsLoadingIndicatorVisible = false;
 

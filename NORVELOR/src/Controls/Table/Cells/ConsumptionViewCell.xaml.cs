@@ -9,7 +9,7 @@ namespace NORVELOR.Controls.Table.Cells
     {
         public ConsumptionViewCell()
         {
-            // HeaderText1, HeaderText2 and ConsumptionLineWidth come from the BindingContext.
+            // DateText, ConsumptionText and ConsumptionLineWidth come from the BindingContext.
             InitializeComponent();
         }
     }

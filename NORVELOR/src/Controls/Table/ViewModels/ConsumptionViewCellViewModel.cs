@@ -8,26 +8,26 @@ namespace NORVELOR.Controls.Table.ViewModels
     /// </summary>
     public class ConsumptionViewCellViewModel : BaseViewModel
     {
-        private string headerText1;
-        private string headerText2;
+        private string dateText;
+        private string consumptionText;
         private double consumptionLineWidth;
 
         /// <summary>
         /// The date of the reading, e.g. "03/2024 -".
         /// </summary>
-        public string HeaderText1
+        public string DateText
         {
-            get => headerText1;
-            set => SetProperty(ref headerText1, value);
+            get => dateText;
+            set => SetProperty(ref dateText, value);
         }
 
         /// <summary>
         /// The amount, e.g. "45 therm(s)".
         /// </summary>
-        public string HeaderText2
+        public string ConsumptionText
         {
-            get => headerText2;
-            set => SetProperty(ref headerText2, value);
+            get => consumptionText;
+            set => SetProperty(ref consumptionText, value);
         }
 
         public double ConsumptionLineWidth
