@@ -20,7 +20,7 @@ namespace NORVELOR.BusinessLogic.Models
         /// <summary>
         /// Gets an empty point.
         /// </summary>
-        /// <value>A point with on latitude and longitude.</value>
+        /// <value>The point at latitude 0, longitude 0.</value>
         public static Coordinates Empty => new Coordinates(0f, 0f);
 
         /// <summary>
@@ -32,7 +32,7 @@ namespace NORVELOR.BusinessLogic.Models
         /// <summary>
         /// Gets whether this position is not "empty" or 0, 0.
         /// </summary>
-        /// <value><c>true</c> if is empty; otherwise, <c>false</c>.</value>
+        /// <value><c>true</c> if is not empty; otherwise, <c>false</c>.</value>
         [JsonIgnore]
         public bool IsNotEmpty => !this.IsEmpty;
 

@@ -4,7 +4,7 @@ namespace NORVELOR.BusinessLogic.NetworkModels
     {
         public int locationID;
         /// <summary>
-        /// Per the comments below, "b" marks bank account and "c" credit card.
+        /// "CC" for a credit card, "ECHECK" for a bank account.
         /// </summary>
         public string method;
 

@@ -62,7 +62,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public AuthLoginResult Login(string username, string password, out NetworkServiceResult outResult)
         {
-            var resultBody = (string)null;
+            string resultBody = null;
 
             try
             {
@@ -89,7 +89,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
                 if (!result.Success)
                 {
-                    Log.Error(string.Format("Network call failed | GetContacts | Result:{0} | Data:{1}", result, resultBody));
+                    Log.Error(string.Format("Network call failed | Login | Result:{0} | Data:{1}", result, resultBody));
 
                     return null;
                 }
@@ -121,7 +121,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             }
             catch (JsonException exJson)
             {
-                Log.Error(string.Format("Cannot deserialize GetContacts response data: {0}", exJson));
+                Log.Error(string.Format("Cannot deserialize Login response data: {0}", exJson));
                 outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Deserialization);
 
                 return null;

@@ -24,7 +24,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public IList<BillingHistoryRecordNetworkModel> GetBillingHistory(string token, string username, string accountNo, out NetworkServiceResult outResult)
         {
-            var resultBody = (string)null;
+            string resultBody = null;
 
             try
             {

@@ -21,8 +21,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         }
 
         /// <summary>
-        /// Returns null on any failure, and outResult carries the reason. A null Data in the body
-        /// throws NullReferenceException, which the JsonException handler does not catch.
+        /// Returns null on any failure, and outResult carries the reason. A body without Data is a
+        /// Deserialization failure.
         /// </summary>
         public IList<ContactNetworkModel> GetAllContacts(out NetworkServiceResult outResult)
         {

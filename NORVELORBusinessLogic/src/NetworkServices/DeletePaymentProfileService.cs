@@ -31,10 +31,9 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             // parameter changes the JSON field the server receives.
             var obj = new { token, username, accountNo, locationID, paymentProfileId, profileId };
 
-            // Unlike the other services, the request is built outside the try, so an exception
-            // from URL construction is not caught here.
-            var url = urlSubpath ?? "";
-            var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
+            // The request is built outside the try, so an exception from URL construction is not
+            // caught here.
+            var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
             request.Method = "POST";
             request.Accept = "application/json";
             request.UserAgent = serviceConfig.DefaultUserAgent();

@@ -21,8 +21,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         }
 
         /// <summary>
-        /// Returns null on failure, with the reason in outResult. A body without Data throws a
-        /// NullReferenceException that the JsonException handler does not catch.
+        /// Returns null on failure, with the reason in outResult. A body without Data is a
+        /// Deserialization failure.
         /// </summary>
         public IList<FAQNetworkModel> GetAllFAQs(out NetworkServiceResult outResult)
         {

@@ -61,8 +61,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             {
                 // The server may return the array as a JSON string literal; it is read as a string
                 // first, which undoes its escapes and keeps the quotes and backslashes in values.
-                var array = responseData.TrimStart().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(responseData) : responseData;
-                var profiles = JsonConvert.DeserializeObject<ResponseObject>(array);
+                var json = responseData.TrimStart().StartsWith("\"") ? JsonConvert.DeserializeObject<string>(responseData) : responseData;
+                var profiles = JsonConvert.DeserializeObject<ResponseObject>(json);
                 if (profiles == null)
                 {
                     throw new JsonSerializationException("The response is empty");

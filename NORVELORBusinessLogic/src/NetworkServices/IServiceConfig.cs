@@ -12,7 +12,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         Uri ServiceUrl(string urlSubpath);
 
         /// <summary>
-        /// args are presumably formatted into urlSubpath.
+        /// args are key, value pairs appended to urlSubpath as its query.
         /// </summary>
         Uri ServiceUrl(string urlSubpath, params object[] args);
 

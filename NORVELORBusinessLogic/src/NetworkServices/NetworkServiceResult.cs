@@ -55,7 +55,6 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 return;
             }
 
-            Success = true;
             var status = response.StatusCode;
             Success = (int)status >= 200 && (int)status < 300;
             if ((int)status >= 400 && (int)status < 500)

@@ -43,7 +43,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public IList<NewsNetworkModel> GetLatestNews(out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
@@ -51,15 +51,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // The out result is assigned before the early return so the caller sees the
                 // executor's failure type, not only a null list.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | GetLatestNews | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | GetLatestNews | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -76,16 +76,16 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 return null;
             }
 
-            // Parsing runs only after the request block has returned normally, so result holds the
-            // body of a successful call.
+            // Parsing runs only after the request block has returned normally, so responseData
+            // holds the body of a successful call.
             try
             {
-                var news = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (news?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
-                return news.Data.News;
+                return responseObj.Data.News;
             }
             catch (JsonException jex)
             {

@@ -40,13 +40,13 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public ResultWithMessageNetworkModel ProcessBillPayment(BillPaymentNetworkModel model, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
                 // Building the request inside the try means a malformed service URL is reported as
                 // Unknown rather than thrown to the caller.
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath ?? ""));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
                 httpWebRequest.Method = "POST";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
@@ -63,15 +63,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                     stream.Write(data, 0, data.Length);
                 }
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // A failed network result is passed through unchanged so the caller can tell
                 // transport failure from a declined payment.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | ProcessBillPayment | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | ProcessBillPayment | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -90,8 +90,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
@@ -99,8 +99,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // carried only in the returned model's Success and Message.
                 return new ResultWithMessageNetworkModel
                 {
-                    Success = data.Data.Success,
-                    Message = data.Data.Message
+                    Success = responseObj.Data.Success,
+                    Message = responseObj.Data.Message
                 };
             }
             catch (JsonException jex)

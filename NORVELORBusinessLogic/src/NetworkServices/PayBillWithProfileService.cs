@@ -39,16 +39,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public ResultWithMessageNetworkModel ProcessBillPayment(BillPaymentWithProfileNetworkModel model, out NetworkServiceResult outResult)
         {
-            // Unlike the other services, the request is created outside the try, so an invalid
-            // service URL or config error throws straight to the caller instead of becoming an
-            // Unknown result.
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath ?? ""));
+            // The request is created outside the try, so an invalid service URL or config error
+            // throws straight to the caller instead of becoming an Unknown result.
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
             httpWebRequest.Method = "POST";
             httpWebRequest.Accept = "application/json";
             httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
             httpWebRequest.ContentType = "application/json; charset=utf-8";
 
-            string result = null;
+            string responseData = null;
             try
             {
                 string serializedData = JsonConvert.SerializeObject(model, Formatting.None);
@@ -60,15 +59,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                     stream.Write(data, 0, data.Length);
                 }
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // Out result is set from the executor before the success check so a failed status
                 // reaches the caller.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | PayBillWithProfileService | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | PayBillWithProfileService | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -87,8 +86,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
@@ -96,8 +95,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // the returned model reports the payment outcome.
                 return new ResultWithMessageNetworkModel
                 {
-                    Success = data.Data.Success,
-                    Message = data.Data.Message
+                    Success = responseObj.Data.Success,
+                    Message = responseObj.Data.Message
                 };
             }
             catch (JsonException jex)

@@ -27,24 +27,24 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         /// </summary>
         public string GetRebateImageAddress(string token, string username, string accountNo, string imageFilename, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
-                string requestData = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&filename={Uri.EscapeDataString(imageFilename ?? "")}";
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(requestData));
+                string url = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&filename={Uri.EscapeDataString(imageFilename ?? "")}";
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | RebatesNetworkService | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | GetRebateImageAddress | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -61,9 +61,9 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 return null;
             }
 
-            // Result is the body exactly as the executor returned it, so any quoting or wrapping
+            // This is the body exactly as the executor returned it, so any quoting or wrapping
             // by the server stays in the string.
-            return result;
+            return responseData;
         }
     }
 }

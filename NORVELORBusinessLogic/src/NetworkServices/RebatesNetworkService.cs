@@ -36,25 +36,25 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public IList<RebateNetworkModel> GetMyRebates(string token, string username, string accountNo, int locationId, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
                 // The strings are escaped; locationId is an int so it needs none.
-                string requestData = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&locationId={locationId}";
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(requestData));
+                string url = $"{urlSubpath}?token={Uri.EscapeDataString(token ?? "")}&username={Uri.EscapeDataString(username ?? "")}&accountNo={Uri.EscapeDataString(accountNo ?? "")}&locationId={locationId}";
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(url));
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | RebatesNetworkService | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | GetMyRebates | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -75,12 +75,12 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             {
                 // First pass unwraps the envelope; second pass parses the embedded string into the
                 // list.
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
-                return JsonConvert.DeserializeObject<List<RebateNetworkModel>>(data.Data);
+                return JsonConvert.DeserializeObject<List<RebateNetworkModel>>(responseObj.Data);
             }
             catch (JsonException jex)
             {

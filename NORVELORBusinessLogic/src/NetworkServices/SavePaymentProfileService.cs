@@ -40,13 +40,11 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public ResultWithMessageNetworkModel SavePaymentMethod(PaymentMethodNetworkModel model, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
-                // The null-coalescing guard never applies since urlSubpath is a readonly field set
-                // to a literal.
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath ?? ""));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
                 httpWebRequest.Method = "POST";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
@@ -61,22 +59,22 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                     stream.Write(data, 0, data.Length);
                 }
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // Out result is assigned before the failure return so the caller receives the
                 // executor's error type.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | SavePaymentMethod | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | SavePaymentMethod | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
             catch (WebException wex)
             {
-                // Every WebException maps to Timeout, so a server error status that throws is
-                // reported the same way as a lost connection.
+                // A WebException that reaches here has no response (the connection failed), and is
+                // reported as Timeout.
                 Log.Error($"WebException occured: {wex}");
                 outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Timeout);
                 return null;
@@ -90,8 +88,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
@@ -99,8 +97,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // whether the call and parsing worked.
                 return new ResultWithMessageNetworkModel
                 {
-                    Success = data.Data.Success,
-                    Message = data.Data.Message
+                    Success = responseObj.Data.Success,
+                    Message = responseObj.Data.Message
                 };
             }
             catch (JsonException jex)

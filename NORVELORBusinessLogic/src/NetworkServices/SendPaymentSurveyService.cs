@@ -38,26 +38,26 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         public string SendPaymentSurvey(Parameters parameters, out NetworkServiceResult outResult)
         {
             // Every value is URL-escaped. A null message becomes an empty msg parameter.
-            string requestData = $"token={Uri.EscapeDataString(parameters.token ?? "")}&username={Uri.EscapeDataString(parameters.username ?? "")}&accountNo={Uri.EscapeDataString(parameters.accountNo ?? "")}&msg={Uri.EscapeDataString(parameters.userMessage ?? "")}";
+            string query = $"token={Uri.EscapeDataString(parameters.token ?? "")}&username={Uri.EscapeDataString(parameters.username ?? "")}&accountNo={Uri.EscapeDataString(parameters.accountNo ?? "")}&msg={Uri.EscapeDataString(parameters.userMessage ?? "")}";
 
-            string result = null;
+            string responseData = null;
             try
             {
-                // The query is appended after ServiceUrl builds the path, unlike the rebate
-                // services which pass the query into ServiceUrl.
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create($"{serviceConfig.ServiceUrl(urlSubpath ?? "")}?{requestData}"); ;
+                // The query is appended after ServiceUrl builds the path, unlike the other services,
+                // which pass the query into ServiceUrl.
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create($"{serviceConfig.ServiceUrl(urlSubpath)}?{query}");
                 httpWebRequest.Method = "GET";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
                 httpWebRequest.ContentType = "application/json; charset=utf-8";
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | {GetType().FullName} | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | {GetType().FullName} | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -76,10 +76,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
                 // Returns the server's message, or empty string when Data or Message is missing,
                 // so null always means the call itself failed.
-                return data?.Data?.Message ?? "";
+                return responseObj?.Data?.Message ?? "";
             }
             catch (JsonException jex)
             {

@@ -21,8 +21,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public Uri ServiceUrl(string urlSubpath)
         {
-            var url = BasicServiceUriString(urlSubpath);
-            return new Uri(url);
+            return new Uri(BasicServiceUriString(urlSubpath));
         }
 
         /// <summary>
@@ -60,8 +59,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
             // Path.Combine joins with the platform separator, which is a forward slash on the
             // mobile targets this runs on; a subpath starting with a slash would replace the host
             // entirely.
-            string ret = Path.Combine(host,urlSubpath);
-            return ret;
+            return Path.Combine(host, urlSubpath);
         }
 
     }

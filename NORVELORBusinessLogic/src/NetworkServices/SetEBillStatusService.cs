@@ -43,11 +43,11 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public ResultWithMessageNetworkModel UpdateEBillStatus(EBillStatusNetworkModel model, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath ?? ""));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
                 // The endpoint expects PUT; this is the only service here that uses it.
                 httpWebRequest.Method = "PUT";
                 httpWebRequest.Accept = "application/json";
@@ -62,21 +62,21 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                     stream.Write(data, 0, data.Length);
                 }
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // Out result is set before the early return so the caller sees the failure type.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | SetBillStatus | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | SetBillStatus | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
             catch (WebException wex)
             {
-                // Any WebException, whether a lost connection or an error status, is reported as
-                // Timeout.
+                // A WebException that reaches here has no response (the connection failed), and is
+                // reported as Timeout.
                 Log.Error($"WebException occured: {wex}");
                 outResult = new NetworkServiceResult(false, NetworkServiceResult.ErrorType.Timeout);
                 return null;
@@ -90,8 +90,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
@@ -99,8 +99,8 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 // the call and parsing.
                 return new ResultWithMessageNetworkModel
                 {
-                    Success = data.Data.Success,
-                    Message = data.Data.Message
+                    Success = responseObj.Data.Success,
+                    Message = responseObj.Data.Message
                 };
             }
             catch (JsonException jex)

@@ -42,7 +42,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
         public TipNetworkModel GetRandomTipOfTheDay(out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
             try
             {
                 HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
@@ -50,15 +50,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // Out result is assigned before the early return so the caller gets the executor's
                 // error type.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | GetRandomFAQ | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | GetRandomFAQ | Result:{networkResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -77,13 +77,13 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
                 // Server field Body becomes Text.
-                return new TipNetworkModel { Title = data.Data.Title, Text = data.Data.Body };
+                return new TipNetworkModel { Title = responseObj.Data.Title, Text = responseObj.Data.Body };
             }
             catch (JsonException jex)
             {

@@ -48,11 +48,11 @@ namespace NORVELOR.BusinessLogic.NetworkServices
         /// </summary>
         public bool UpdateProfileInfo(UpdateProfileInfoNetworkModel model, out NetworkServiceResult outResult)
         {
-            string result = null;
+            string responseData = null;
 
             try
             {
-                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath ?? ""));
+                HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
                 httpWebRequest.Method = "POST";
                 httpWebRequest.Accept = "application/json";
                 httpWebRequest.UserAgent = serviceConfig.DefaultUserAgent();
@@ -66,15 +66,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices
                     stream.Write(data, 0, data.Length);
                 }
 
-                NetworkRequestExecutor aNetworkRequestExecutor = new NetworkRequestExecutor();
-                NetworkServiceResult networkResult = new NetworkServiceResult(aNetworkRequestExecutor.GetResult(httpWebRequest, out result));
+                NetworkRequestExecutor executor = new NetworkRequestExecutor();
+                NetworkServiceResult networkResult = new NetworkServiceResult(executor.GetResult(httpWebRequest, out responseData));
 
                 // Out result is set before the early return so the caller can tell a network
                 // failure from a refusal.
                 outResult = networkResult;
                 if (!networkResult.Success)
                 {
-                    Log.Error($"Network call failed | UpdateProfileInfo | Result:{networkResult} | Data:{result}");
+                    Log.Error($"Network call failed | UpdateProfileInfo | Result:{networkResult} | Data:{responseData}");
                     return false;
                 }
             }
@@ -94,12 +94,12 @@ namespace NORVELOR.BusinessLogic.NetworkServices
 
             try
             {
-                var data = JsonConvert.DeserializeObject<ResponseObject>(result);
-                if (data?.Data == null)
+                var responseObj = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObj?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
-                return data.Data.Success;
+                return responseObj.Data.Success;
             }
             catch (JsonException jex)
             {

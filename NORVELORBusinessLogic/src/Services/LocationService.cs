@@ -12,9 +12,9 @@ namespace NORVELOR.BusinessLogic.Services
 
         public async Task<Coordinates> GetLastKnownLocationAsync(bool requestRealLocationIfLastKnownIsEmpty = false, double timeout = DefaultLocatorTimeout)
         {
-            var xamarinMedialocation = await Xamarin.Essentials.Geolocation.GetLastKnownLocationAsync().ConfigureAwait(false);
+            var essentialsLocation = await Xamarin.Essentials.Geolocation.GetLastKnownLocationAsync().ConfigureAwait(false);
 
-            var location = this.CoordinatesFromLocation(xamarinMedialocation);
+            var location = this.CoordinatesFromLocation(essentialsLocation);
 
             if (requestRealLocationIfLastKnownIsEmpty && location.IsEmpty)
             {
@@ -26,16 +26,14 @@ namespace NORVELOR.BusinessLogic.Services
 
         public async Task<Coordinates> GetLocationAsync(double timeout = DefaultLocatorTimeout)
         {
-            var xamarinMedialocation = await Xamarin.Essentials.Geolocation.GetLocationAsync(
+            var essentialsLocation = await Xamarin.Essentials.Geolocation.GetLocationAsync(
                 new Xamarin.Essentials.GeolocationRequest
                 {
                     DesiredAccuracy = Xamarin.Essentials.GeolocationAccuracy.Default,
                     Timeout = TimeSpan.FromSeconds(timeout)
                 }).ConfigureAwait(false);
 
-            var location = this.CoordinatesFromLocation(xamarinMedialocation);
-
-            return location;
+            return this.CoordinatesFromLocation(essentialsLocation);
         }
 
         public async Task<Result<bool, PermissionStatus>> GetLocationPermission(IAlertDisplayable alertDisplayable, bool displayErrorOnDeniedPermission)

@@ -12,7 +12,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Interfaces
         Task<Result<List<AddressCandidate>, NetworkServiceResult>> GetAddressCandidates(string address, string city, string postal);
 
         /// <summary>
-        /// Each inner list is a ring of coordinate values.
+        /// The first ring of the buffer: each inner list is one [x, y] point.
         /// </summary>
         Task<Result<List<List<double>>, NetworkServiceResult>> BufferGeoLocationToGetRings(double geoLocationX, double geoLocationY);
 

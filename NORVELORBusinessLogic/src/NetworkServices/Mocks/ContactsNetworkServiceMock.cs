@@ -20,7 +20,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Mocks
                 var response = JsonConvert.DeserializeObject<ResponseObject>(SampleContactsJson);
                 outResult = new NetworkServiceResult(true, null);
                 // If the JSON has no Data object this throws a NullReferenceException, which the
-                // catch above does not handle.
+                // catch below does not handle.
                 return response.Data.Contacts;
             }
             catch (JsonException e)

@@ -25,25 +25,25 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
         {
             // Input and output are in WGS84 (4326) but the buffer is computed in Web Mercator
             // (3857), so the 150 distance is in that projection's units rather than degrees.
-            var feURL = $"{urlPath}" +
+            var url = urlPath +
                 FormattableString.Invariant($"?geometries={parameters.GeoLocationX},{parameters.GeoLocationY}") +
                 "&inSR=4326&outSR=4326&bufferSR=3857&distances=150&f=pjson";
 
-            var feData = (string)null;
+            string responseData = null;
             try
             {
-                var feReq = (HttpWebRequest)WebRequest.Create(new Uri(feURL));
-                feReq.Method = "GET";
-                feReq.Accept = "application/json";
-                feReq.UserAgent = serviceConfig.DefaultUserAgent();
+                var request = (HttpWebRequest)WebRequest.Create(new Uri(url));
+                request.Method = "GET";
+                request.Accept = "application/json";
+                request.UserAgent = serviceConfig.DefaultUserAgent();
 
                 NetworkRequestExecutor networkExecutor = new NetworkRequestExecutor();
                 // A non-success result from the executor is kept in outResult as is, so callers
                 // see the executor's own error rather than a mapped one.
-                outResult = new NetworkServiceResult(networkExecutor.GetResult(feReq, out feData));
+                outResult = new NetworkServiceResult(networkExecutor.GetResult(request, out responseData));
                 if (!outResult.Success)
                 {
-                    Log.Error($"Network call failed | {GetType().FullName} | Result:{outResult} | Data:{feData}");
+                    Log.Error($"Network call failed | {GetType().FullName} | Result:{outResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -63,15 +63,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
 
             try
             {
-                var feResponderObject = JsonConvert.DeserializeObject<ResponseObject>(feData);
-                if (feResponderObject == null)
+                var responseObject = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObject == null)
                 {
                     throw new JsonSerializationException("The response is empty");
                 }
 
                 // Any missing level (no geometries, no rings) yields an empty list, not null; null
                 // is kept to mean the request or parsing failed.
-                return feResponderObject.geometries?.FirstOrDefault()?.rings?.FirstOrDefault()
+                return responseObject.geometries?.FirstOrDefault()?.rings?.FirstOrDefault()
                     ?? new List<List<double>>();
             }
             catch (JsonException ex)

@@ -38,41 +38,38 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
                 AddressType = parameters.AddressType.ToString()
             });
 
-            var goSoReqBody = new
+            var requestBody = new
             {
                 OrderRequestID = parameters.OrderRequestID,
                 JsonRequest = jsonRequest
             };
 
-            // A null subpath is turned into an empty string before it reaches ServiceUrl.
-            var goSoURLSubpath = urlSubpath ?? "";
-            var goSoURL = serviceConfig.ServiceUrl(goSoURLSubpath);
             // The request is created outside the try block, so a failure while building the URL or
             // request is not turned into a NetworkServiceResult and propagates to the caller.
-            var goSoReq = (HttpWebRequest)WebRequest.Create(goSoURL);
-            goSoReq.Method = "POST";
-            goSoReq.Accept = "application/json";
-            goSoReq.UserAgent = serviceConfig.DefaultUserAgent();
-            goSoReq.ContentType = "application/json; charset=utf-8";
+            var request = (HttpWebRequest)WebRequest.Create(serviceConfig.ServiceUrl(urlSubpath));
+            request.Method = "POST";
+            request.Accept = "application/json";
+            request.UserAgent = serviceConfig.DefaultUserAgent();
+            request.ContentType = "application/json; charset=utf-8";
 
-            var goSoData = (string)null;
+            string responseData = null;
             try
             {
-                var goSoReqData = JsonConvert.SerializeObject(goSoReqBody, Formatting.None);
-                var goSoReqBytes = Encoding.UTF8.GetBytes(goSoReqData);
+                var serializedData = JsonConvert.SerializeObject(requestBody, Formatting.None);
+                var data = Encoding.UTF8.GetBytes(serializedData);
 
                 // The body has to be fully written and the stream closed before the executor reads
                 // the response.
-                using (var stream = goSoReq.GetRequestStream())
+                using (var stream = request.GetRequestStream())
                 {
-                    stream.Write(goSoReqBytes, 0, goSoReqBytes.Length);
+                    stream.Write(data, 0, data.Length);
                 }
 
                 NetworkRequestExecutor networkExecutor = new NetworkRequestExecutor();
-                outResult = new NetworkServiceResult(networkExecutor.GetResult(goSoReq, out goSoData));
+                outResult = new NetworkServiceResult(networkExecutor.GetResult(request, out responseData));
                 if (!outResult.Success)
                 {
-                    Log.Error($"Network call failed | {GetType().FullName} | Result:{outResult} | Data:{goSoData}");
+                    Log.Error($"Network call failed | {GetType().FullName} | Result:{outResult} | Data:{responseData}");
                     return null;
                 }
             }
@@ -91,15 +88,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
 
             try
             {
-                var goSoResponderObject = JsonConvert.DeserializeObject<ResponseObject>(goSoData);
-                if (goSoResponderObject?.Data == null)
+                var responseObject = JsonConvert.DeserializeObject<ResponseObject>(responseData);
+                if (responseObject?.Data == null)
                 {
                     throw new JsonSerializationException("The response has no Data object");
                 }
 
                 // If the backend reports Success false, null is returned while outResult still
                 // shows a successful network call.
-                return goSoResponderObject.Data.Success ? goSoResponderObject.Data.ServiceOrderID : null;
+                return responseObject.Data.Success ? responseObject.Data.ServiceOrderID : null;
             }
             catch (JsonException ex)
             {
@@ -143,10 +140,10 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
         {
             public string ContentEncoding { get; set; }
             public string ContentType { get; set; }
-            public Data Data { get; set; }
+            public ResponseObjectData Data { get; set; }
         }
 
-        public class Data
+        public class ResponseObjectData
         {
             public bool Success { get; set; }
 

@@ -21,7 +21,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
         {
             // address_candidates
             var urlString =
-                $"{urlPath}" +
+                urlPath +
                 $"?Address={ Uri.EscapeDataString(parameters.Address ?? "") }" +
                 $"&City={ Uri.EscapeDataString(parameters.City ?? "") }" +
                 $"&Region=FL" +
@@ -29,7 +29,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
                 "&outFields=*" +
                 "&f=pjson";
 
-            var httpData = (string)null;
+            string httpData = null;
             try
             {
                 var httpReq = (HttpWebRequest)WebRequest.Create(new Uri(urlString));
@@ -60,15 +60,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
 
             try
             {
-                var httpResponderObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
-                if (httpResponderObject?.candidates == null)
+                var responseObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
+                if (responseObject?.candidates == null)
                 {
                     throw new JsonSerializationException("The response has no candidates list");
                 }
 
                 // A response without a candidates list, such as the geocoder's error answer, is a
                 // Deserialization failure. An empty list yields an empty result.
-                return httpResponderObject.candidates
+                return responseObject.candidates
                     .Select(c => new AddressCandidate()
                     {
                         Address = c.address,

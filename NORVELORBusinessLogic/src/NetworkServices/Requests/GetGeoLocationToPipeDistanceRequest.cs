@@ -55,7 +55,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             formString.Add("distances", "150"); //MeterDistance
             formString.Add("f", "pjson");
 
-            var networkData = (string)null;
+            string networkData = null;
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(new Uri(urlPath));

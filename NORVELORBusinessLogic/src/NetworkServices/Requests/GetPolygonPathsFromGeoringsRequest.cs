@@ -50,7 +50,7 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
             formString.Add("returnDistinctValues", "false");
             formString.Add("f", "pjson");
 
-            var networkData = (string)null;
+            string networkData = null;
             try
             {
                 var request = (HttpWebRequest)WebRequest.Create(new Uri(urlPath));

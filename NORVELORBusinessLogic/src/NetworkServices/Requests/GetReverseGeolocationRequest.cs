@@ -21,13 +21,13 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
         {
             // reverseGeolocate
             var urlString =
-                $"{urlPath}" +
+                urlPath +
                 FormattableString.Invariant($"?location={parameters.Location.Longitude},{parameters.Location.Latitude}") +
                 "&distance='200'" +
                 "&ourSR=''" +
                 "&f=pjson";
 
-            var httpData = (string)null;
+            string httpData = null;
             try
             {
                 var httpReq = (HttpWebRequest)WebRequest.Create(new Uri(urlString));
@@ -58,15 +58,15 @@ namespace NORVELOR.BusinessLogic.NetworkServices.Requests
 
             try
             {
-                var httpResponderObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
-                if (httpResponderObject == null)
+                var responseObject = JsonConvert.DeserializeObject<ResponseObject>(httpData);
+                if (responseObject == null)
                 {
                     throw new JsonSerializationException("The response is empty");
                 }
 
                 // When there is no match the response has no address object, so a null here means
                 // not found, not an error.
-                var geoAddress = httpResponderObject.address;
+                var geoAddress = responseObject.address;
                 if (geoAddress != null)
                 {
                     // The geocoder's Region goes into State and its CountryCode into Country.
