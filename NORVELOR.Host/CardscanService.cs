@@ -8,8 +8,8 @@ using Xamarin.Forms;
 namespace NORVELOR.Host
 {
     /// <summary>
-    /// The head's card scanner: reads the camera's frames with the card-scan library (CardscanBase) until one gives a card
-    /// number, and tells the delegate on the main thread.
+    /// The head's card scanner: reads the camera's frames with the card-scan library (CardscanBase) until one gives a
+    /// card number, and tells the delegate on the main thread.
     /// </summary>
     public class CardscanService : ICardscanService
     {

@@ -1,5 +1,5 @@
-// Stand-in of the Java card-scan library that CardscanBase binds (com.galritor.cardscan.base, not served here): its classes
-// as the runtime stand-in's VM runs them. Ocr.predict reads the card number from a frame's pixels with the models
+// Stand-in of the Java card-scan library that CardscanBase binds (com.galritor.cardscan.base, not served here): its
+// classes as the runtime stand-in's VM runs them. Ocr.predict reads the card number from a frame's pixels with the models
 // ModelFactory loads from the raw resources res/raw/find_four (how ink and glyph rows are found) and
 // res/raw/recognize_digits (5x7 templates of 0-9 and '/'): threshold, cut lines and glyphs, match the templates,
 // take the first 12-19 digit line that passes the Luhn check, and an MM/YY line as the expiry.
